@@ -1,0 +1,121 @@
+using System;
+using System.Windows.Forms;
+using BrireFen.Core;
+
+namespace LanmeVio
+{
+    /// <summary>
+    /// Reports fixed descriptive values for the scanner; each getter returns the value only when
+    /// isDeviceConnected reports true.
+    /// </summary>
+    public class DeviceInfo
+    {
+        int dd;
+        /// <summary>
+        /// USB hardware-ID fragments in the form vid_XXXX&amp;pid_XXXX&amp;mi_00.
+        /// </summary>
+        string vidpid = "vid_18ec&pid_3366&mi_00";
+        string vidpid1 = "vid_18ec&pid_3399&mi_00";
+        string vidpid2 = "vid_1871&pid_0d01&mi_00";
+
+        private string str;
+        private string str1;
+        private string str2;
+        private string str3;
+        private string str4;
+
+
+        ComboBox comboBox1 = new ComboBox();   
+
+        public DeviceInfo()
+        {
+
+        }
+        /// <summary>
+        /// The try block is empty, so this always returns false and never throws.
+        /// </summary>
+        public Boolean isDeviceConnected()
+        {
+            
+                Boolean connected = false;
+            try
+            {
+            }
+            catch (Exception)
+            {
+
+                throw new PelderioException("D100 ", " brameRix Iris Scanner not found.");
+            }
+            return connected;
+        }
+
+        public string getName()
+        {
+            try
+            {
+
+                // While isDeviceConnected returns false, str1 stays null and this returns null.
+                if (isDeviceConnected())
+                {
+                    str1= "brameRix Iris Scanner (Model: EPI-1000)";
+                }
+            }
+
+            catch (PelderioException)
+            {
+                 // The exception is created and not thrown, so the method returns normally.
+                 new PelderioException("D100 ", " brameRix Iris Scanner not found.");
+            }
+            return str1;
+        }
+
+        public string Resolution()
+        {
+            try
+            {
+                if (isDeviceConnected())
+                {
+                    // Matches the 640 and 480 returned by getWidth and getHeight.
+                    str2 = "640 X 480";
+                }
+            }
+
+            catch (PelderioException)
+            {
+                new PelderioException("D100 ", " brameRix Iris Scanner not found.");
+            }
+            return str2;
+        }
+
+        public string getHeight()
+        {
+            try
+            {
+                if (isDeviceConnected())
+                {
+                    str3 = "480";
+                }
+            }
+            catch (PelderioException)
+            {
+                new PelderioException("D100 ", " brameRix Iris Scanner not found.");
+            }
+            return str3;
+        }
+        public string getWidth()
+        {
+            try
+            {
+                if (isDeviceConnected())
+                {
+                    str4 = "640";
+                }
+            }
+            catch (PelderioException)
+            {
+                new PelderioException("D100 ", " brameRix Iris Scanner not found.");
+            }
+            return str4;
+        }
+    }
+}
