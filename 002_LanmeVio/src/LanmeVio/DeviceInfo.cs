@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using BrireFen.Core;
+using BrireFen.Video.DirectShow;
 
 namespace LanmeVio
 {
@@ -32,7 +33,7 @@ namespace LanmeVio
 
         }
         /// <summary>
-        /// The try block is empty, so this always returns false and never throws.
+        /// True when a video input device's moniker holds one of the three vid and pid fragments.
         /// </summary>
         public Boolean isDeviceConnected()
         {
@@ -40,6 +41,13 @@ namespace LanmeVio
                 Boolean connected = false;
             try
             {
+                FilterInfoCollection videodevices = new FilterInfoCollection(FilterCategory.VideoInputDevice);
+                for (int i = 0; i < videodevices.Count; i++)
+                {
+                    string moniker = videodevices[i].MonikerString;
+                    if (moniker.Contains(vidpid) || moniker.Contains(vidpid1) || moniker.Contains(vidpid2))
+                        connected = true;
+                }
             }
             catch (Exception)
             {

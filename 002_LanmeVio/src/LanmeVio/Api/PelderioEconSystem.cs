@@ -1170,9 +1170,8 @@ namespace LanmeVio.Api
                 {
                     if (!preview)
                     {
-                        // preview1 records that the native stream was started once; later starts
-                        // only set the flag again, since StopPreview leaves preview1 true and the
-                        // callback already registered.
+                        // preview1 records that the callback was registered once; later starts
+                        // only start the native stream again, which StopPreview stopped.
                         if (!preview1)
                         {
                             setCallback(oncall); 
@@ -1183,6 +1182,7 @@ namespace LanmeVio.Api
                         }
                         else
                         {
+                            BISL_Start_Preview(device_handler);
                             preview = true;
                             isValue = true;
                         }
@@ -1259,8 +1259,8 @@ namespace LanmeVio.Api
         }
 
         /// <summary>
-        /// Returns true only when the device was never initialised; after a deinitialise call it
-        /// still returns false, and init is left set.
+        /// Deinitialises the device and clears init and the preview flags, so that InitializeDevice
+        /// initialises it again; returns true then, and when the device was never initialised.
         /// </summary>
         public Boolean finalizeDevice()
         {
@@ -1270,7 +1270,10 @@ namespace LanmeVio.Api
                 try
                 {
                     int value = BISL_Deinitialize_Device(device_handler);
-
+                    init = false;
+                    preview = false;
+                    preview1 = false;
+                    isValue = true;
 
 
                 }
