@@ -1,0 +1,100 @@
+using System.Drawing;
+using LanmeVio.Api;
+using Xunit;
+
+namespace LanmeVio.Tests
+{
+    /// <summary>
+    /// PelderioEconSystem on the native stand-in camera, finding the iris with Iriss.
+    /// </summary>
+    public class EconSystemTests
+    {
+        private static CaptureEvents Capture(PelderioEconSystem device, int kind)
+        {
+            CaptureEvents events = new CaptureEvents(device);
+            Assert.True(device.InitializeDevice());
+            Assert.True(device.StartPreview());
+            Assert.True(device.StartAutoCapture(kind, 1, true));
+            Assert.True((kind == 7 ? events.IsoArrived : events.ImageArrived).Wait(CaptureEvents.Wait));
+            return events;
+        }
+
+        /// <summary>
+        /// The zone around an iris of radius about 120 (3.2 r x 2.4 r).
+        /// </summary>
+        private static void AssertZoneSize(Bitmap image)
+        {
+            Assert.InRange(image.Width, 374, 394);
+            Assert.InRange(image.Height, 280, 296);
+        }
+
+        [Fact]
+        public void WithoutTheCameraNothingIsConnected()
+        {
+            PelderioEconSystem device = new PelderioEconSystem();
+            Assert.False(device.isDeviceConnected());
+            Assert.False(device.InitializeDevice());
+        }
+
+        [Fact]
+        public void Kind7GivesTheK7ImageThenItsIsoRecord()
+        {
+            using (new EyePicture(EyePicture.Eye))
+            {
+                PelderioEconSystem device = new PelderioEconSystem();
+                try
+                {
+                    CaptureEvents events = Capture(device, 7);
+                    Assert.True(events.ImageBeforeIso);
+                    AssertZoneSize(events.Image.frame);
+                    CaptureEvents.AssertIsoRecord(events.Iso, 1);
+                }
+                finally
+                {
+                    device.finalizeDevice();
+                }
+            }
+        }
+
+        [Fact]
+        public void Kind3GivesTheK3AndKind1TheWholeFrame()
+        {
+            using (new EyePicture(EyePicture.Eye))
+            {
+                PelderioEconSystem device = new PelderioEconSystem();
+                try
+                {
+                    AssertZoneSize(Capture(device, 3).Image.frame);
+
+                    IrisEventArg whole = Capture(device, 1).Image;
+                    Assert.Equal(new Size(640, 480), whole.frame.Size);
+                    Assert.InRange(whole.result[3], 116, 124);
+                }
+                finally
+                {
+                    device.finalizeDevice();
+                }
+            }
+        }
+
+        [Fact]
+        public void CapturesAgainAfterACaptureAndAfterFinalizeDevice()
+        {
+            using (new EyePicture(EyePicture.Eye))
+            {
+                PelderioEconSystem device = new PelderioEconSystem();
+                try
+                {
+                    Capture(device, 7);
+                    Capture(device, 7);
+                    Assert.True(device.finalizeDevice());
+                    Capture(device, 7);
+                }
+                finally
+                {
+                    device.finalizeDevice();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,138 @@
+using System.Drawing;
+using System.Threading;
+using Xunit;
+
+namespace LanmeVio.Tests
+{
+    /// <summary>
+    /// Pelderio on the stand-in camera, finding the iris with the native stand-in.
+    /// </summary>
+    public class PelderioTests
+    {
+        private static CaptureEvents Capture(Pelderio device, int kind)
+        {
+            CaptureEvents events = new CaptureEvents(device);
+            Assert.True(device.InitializeDevice());
+            Assert.True(device.StartPreview());
+            Assert.True(device.StartAutoCapture(kind, 1, true));
+            return events;
+        }
+
+        [Fact]
+        public void Kind7GivesTheK7ImageThenItsIsoRecord()
+        {
+            using (new EyePicture(EyePicture.Eye))
+            {
+                Pelderio device = new Pelderio();
+                try
+                {
+                    CaptureEvents events = Capture(device, 7);
+                    Assert.True(events.IsoArrived.Wait(CaptureEvents.Wait));
+
+                    Assert.True(events.ImageBeforeIso);
+                    Assert.Equal(new Size(400, 300), events.Image.frame.Size);
+                    Assert.Equal(7, events.Image.kind);
+                    CaptureEvents.AssertIsoRecord(events.Iso, 1);
+                }
+                finally
+                {
+                    device.finalizeDevice();
+                }
+            }
+        }
+
+        [Fact]
+        public void Kind1GivesTheWholeGreyFrameWithItsQualityThenAnIsoRecord()
+        {
+            using (new EyePicture(EyePicture.Eye))
+            {
+                Pelderio device = new Pelderio();
+                try
+                {
+                    CaptureEvents events = Capture(device, 1);
+                    Assert.True(events.IsoArrived.Wait(CaptureEvents.Wait));
+
+                    Assert.True(events.ImageBeforeIso);
+                    Bitmap frame = events.Image.frame;
+                    Assert.Equal(new Size(640, 480), frame.Size);
+                    Color skin = frame.GetPixel(20, 20);
+                    Assert.True(skin.R == skin.G && skin.G == skin.B);
+                    Assert.InRange(events.Image.result[3], 117, 123);
+                    Assert.InRange(events.Image.result[7], 1, 100);
+                    CaptureEvents.AssertIsoRecord(events.Iso, 1);
+                }
+                finally
+                {
+                    device.finalizeDevice();
+                }
+            }
+        }
+
+        [Fact]
+        public void Kind3GivesTheK3ImageWithThePupilAtItsCentre()
+        {
+            using (new EyePicture(EyePicture.Eye))
+            {
+                Pelderio device = new Pelderio();
+                try
+                {
+                    CaptureEvents events = Capture(device, 3);
+                    Assert.True(events.ImageArrived.Wait(CaptureEvents.Wait));
+
+                    Bitmap k3 = events.Image.frame;
+                    Assert.Equal(new Size(384, 288), k3.Size);
+                    Assert.True(k3.GetPixel(192, 144).R < 10);
+                    Assert.Equal(EyePicture.IrisGrey, k3.GetPixel(192 + 80, 144).R);
+                }
+                finally
+                {
+                    device.finalizeDevice();
+                }
+            }
+        }
+
+        [Fact]
+        public void ShortCaptureTimeOutOnAFlatPictureRaisesCaptureTimeout()
+        {
+            using (new EyePicture(EyePicture.Flat))
+            {
+                Pelderio device = new Pelderio();
+                ManualResetEventSlim timedOut = new ManualResetEventSlim();
+                device.CaptureTimeout += s => timedOut.Set();
+                try
+                {
+                    Assert.True(device.SetCaptureTimeOut(300));
+                    CaptureEvents events = Capture(device, 7);
+                    Assert.True(timedOut.Wait(CaptureEvents.Wait));
+                    Assert.False(events.ImageArrived.IsSet);
+                }
+                finally
+                {
+                    // The timeout is static: turn it off for the other tests.
+                    device.SetCaptureTimeOut(0);
+                    device.finalizeDevice();
+                }
+            }
+        }
+
+        [Fact]
+        public void FromFileFindsTheCirclesAndMakesTheK7Image()
+        {
+            using (new EyePicture(EyePicture.Eye))
+            {
+                Pelderio device = new Pelderio();
+                int[] found = device.fromfile1(EyePicture.Load(EyePicture.Eye));
+
+                Assert.InRange(found[0], 37, 43);
+                Assert.InRange(found[1], 318, 322);
+                Assert.InRange(found[2], 238, 242);
+                Assert.InRange(found[3], 117, 123);
+                Assert.Equal(found[1], found[4]);
+                Assert.Equal(found[2], found[5]);
+                Assert.InRange(found[6], 41, 99);
+
+                Assert.Equal(new Size(384, 288), device.fromfile(EyePicture.Load(EyePicture.Eye)).Size);
+            }
+        }
+    }
+}
