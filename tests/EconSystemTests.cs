@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using LanmeVio.Api;
 using Xunit;
@@ -36,65 +37,60 @@ namespace LanmeVio.Tests
             Assert.False(device.InitializeDevice());
         }
 
-        [Fact]
-        public void Kind7GivesTheK7ImageThenItsIsoRecord()
+        /// <summary>
+        /// Runs the checks on a device that shows the eye picture, and finalizes it after.
+        /// </summary>
+        private static void WithEye(Action<PelderioEconSystem> check)
         {
             using (new EyePicture(EyePicture.Eye))
             {
                 PelderioEconSystem device = new PelderioEconSystem();
                 try
                 {
-                    CaptureEvents events = Capture(device, 7);
-                    Assert.True(events.ImageBeforeIso);
-                    AssertZoneSize(events.Image.frame);
-                    CaptureEvents.AssertIsoRecord(events.Iso, 1);
+                    check(device);
                 }
                 finally
                 {
                     device.finalizeDevice();
                 }
             }
+        }
+
+        [Fact]
+        public void Kind7GivesTheK7ImageThenItsIsoRecord()
+        {
+            WithEye(device =>
+            {
+                CaptureEvents events = Capture(device, 7);
+                Assert.True(events.ImageBeforeIso);
+                AssertZoneSize(events.Image.frame);
+                CaptureEvents.AssertIsoRecord(events.Iso, 1);
+            });
         }
 
         [Fact]
         public void Kind3GivesTheK3AndKind1TheWholeFrame()
         {
-            using (new EyePicture(EyePicture.Eye))
+            WithEye(device =>
             {
-                PelderioEconSystem device = new PelderioEconSystem();
-                try
-                {
-                    AssertZoneSize(Capture(device, 3).Image.frame);
+                AssertZoneSize(Capture(device, 3).Image.frame);
 
-                    IrisEventArg whole = Capture(device, 1).Image;
-                    Assert.Equal(new Size(640, 480), whole.frame.Size);
-                    Assert.InRange(whole.result[3], 116, 124);
-                }
-                finally
-                {
-                    device.finalizeDevice();
-                }
-            }
+                IrisEventArg whole = Capture(device, 1).Image;
+                Assert.Equal(new Size(640, 480), whole.frame.Size);
+                Assert.InRange(whole.result[3], 116, 124);
+            });
         }
 
         [Fact]
         public void CapturesAgainAfterACaptureAndAfterFinalizeDevice()
         {
-            using (new EyePicture(EyePicture.Eye))
+            WithEye(device =>
             {
-                PelderioEconSystem device = new PelderioEconSystem();
-                try
-                {
-                    Capture(device, 7);
-                    Capture(device, 7);
-                    Assert.True(device.finalizeDevice());
-                    Capture(device, 7);
-                }
-                finally
-                {
-                    device.finalizeDevice();
-                }
-            }
+                Capture(device, 7);
+                Capture(device, 7);
+                Assert.True(device.finalizeDevice());
+                Capture(device, 7);
+            });
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Threading;
 using Xunit;
@@ -18,77 +19,65 @@ namespace LanmeVio.Tests
             return events;
         }
 
-        [Fact]
-        public void Kind7GivesTheK7ImageThenItsIsoRecord()
+        /// <summary>
+        /// Captures the eye picture as the given kind and checks what the capture raised.
+        /// </summary>
+        private static void CaptureEye(int kind, Action<CaptureEvents> check)
         {
             using (new EyePicture(EyePicture.Eye))
             {
                 Pelderio device = new Pelderio();
                 try
                 {
-                    CaptureEvents events = Capture(device, 7);
-                    Assert.True(events.IsoArrived.Wait(CaptureEvents.Wait));
-
-                    Assert.True(events.ImageBeforeIso);
-                    Assert.Equal(new Size(400, 300), events.Image.frame.Size);
-                    Assert.Equal(7, events.Image.kind);
-                    CaptureEvents.AssertIsoRecord(events.Iso, 1);
+                    CaptureEvents events = Capture(device, kind);
+                    Assert.True((kind == 3 ? events.ImageArrived : events.IsoArrived).Wait(CaptureEvents.Wait));
+                    check(events);
                 }
                 finally
                 {
                     device.finalizeDevice();
                 }
             }
+        }
+
+        [Fact]
+        public void Kind7GivesTheK7ImageThenItsIsoRecord()
+        {
+            CaptureEye(7, events =>
+            {
+                Assert.True(events.ImageBeforeIso);
+                Assert.Equal(new Size(400, 300), events.Image.frame.Size);
+                Assert.Equal(7, events.Image.kind);
+                CaptureEvents.AssertIsoRecord(events.Iso, 1);
+            });
         }
 
         [Fact]
         public void Kind1GivesTheWholeGreyFrameWithItsQualityThenAnIsoRecord()
         {
-            using (new EyePicture(EyePicture.Eye))
+            CaptureEye(1, events =>
             {
-                Pelderio device = new Pelderio();
-                try
-                {
-                    CaptureEvents events = Capture(device, 1);
-                    Assert.True(events.IsoArrived.Wait(CaptureEvents.Wait));
-
-                    Assert.True(events.ImageBeforeIso);
-                    Bitmap frame = events.Image.frame;
-                    Assert.Equal(new Size(640, 480), frame.Size);
-                    Color skin = frame.GetPixel(20, 20);
-                    Assert.True(skin.R == skin.G && skin.G == skin.B);
-                    Assert.InRange(events.Image.result[3], 117, 123);
-                    Assert.InRange(events.Image.result[7], 1, 100);
-                    CaptureEvents.AssertIsoRecord(events.Iso, 1);
-                }
-                finally
-                {
-                    device.finalizeDevice();
-                }
-            }
+                Assert.True(events.ImageBeforeIso);
+                Bitmap frame = events.Image.frame;
+                Assert.Equal(new Size(640, 480), frame.Size);
+                Color skin = frame.GetPixel(20, 20);
+                Assert.True(skin.R == skin.G && skin.G == skin.B);
+                Assert.InRange(events.Image.result[3], 117, 123);
+                Assert.InRange(events.Image.result[7], 1, 100);
+                CaptureEvents.AssertIsoRecord(events.Iso, 1);
+            });
         }
 
         [Fact]
         public void Kind3GivesTheK3ImageWithThePupilAtItsCentre()
         {
-            using (new EyePicture(EyePicture.Eye))
+            CaptureEye(3, events =>
             {
-                Pelderio device = new Pelderio();
-                try
-                {
-                    CaptureEvents events = Capture(device, 3);
-                    Assert.True(events.ImageArrived.Wait(CaptureEvents.Wait));
-
-                    Bitmap k3 = events.Image.frame;
-                    Assert.Equal(new Size(384, 288), k3.Size);
-                    Assert.True(k3.GetPixel(192, 144).R < 10);
-                    Assert.Equal(EyePicture.IrisGrey, k3.GetPixel(192 + 80, 144).R);
-                }
-                finally
-                {
-                    device.finalizeDevice();
-                }
-            }
+                Bitmap k3 = events.Image.frame;
+                Assert.Equal(new Size(384, 288), k3.Size);
+                Assert.True(k3.GetPixel(192, 144).R < 10);
+                Assert.Equal(EyePicture.IrisGrey, k3.GetPixel(192 + 80, 144).R);
+            });
         }
 
         [Fact]
