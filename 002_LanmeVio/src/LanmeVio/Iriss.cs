@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 
 namespace LanmeVio
 {
@@ -100,7 +101,6 @@ namespace LanmeVio
             int px = (int)(sumx / count), py = (int)(sumy / count);
 
             // Rays within 30 degrees of left and right; each gives the point of the strongest step.
-            double hitx = 0, hity = 0;
             List<PointF> points = new List<PointF>();
             for (int a = -30; a <= 30; a += 10)
             {
@@ -123,10 +123,7 @@ namespace LanmeVio
                     }
                     if (bestr > 0)
                     {
-                        PointF hit = new PointF((float)(px + bestr * cos), (float)(py + bestr * sin));
-                        points.Add(hit);
-                        hitx += hit.X;
-                        hity += hit.Y;
+                        points.Add(new PointF((float)(px + bestr * cos), (float)(py + bestr * sin)));
                     }
                 }
             }
@@ -135,7 +132,7 @@ namespace LanmeVio
                 return result;
 
             // For rays on both sides the mean of the hits is the iris centre.
-            int ix = (int)Math.Round(hitx / hits), iy = (int)Math.Round(hity / hits);
+            int ix = (int)Math.Round(points.Average(p => p.X)), iy = (int)Math.Round(points.Average(p => p.Y));
             double radius = 0;
             foreach (PointF p in points)
                 radius += Math.Sqrt((p.X - ix) * (p.X - ix) + (p.Y - iy) * (p.Y - iy));
