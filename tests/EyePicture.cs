@@ -31,11 +31,6 @@ namespace LanmeVio.Tests
             Environment.SetEnvironmentVariable("STANDIN_CAMERA", null);
         }
 
-        public static Bitmap Load(string path)
-        {
-            return new Bitmap(path);
-        }
-
         private static string Draw(string name, bool eye)
         {
             string path = Path.Combine(Path.GetTempPath(), "lanmevio-test-" + name + ".bmp");

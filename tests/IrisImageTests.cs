@@ -22,7 +22,7 @@ namespace LanmeVio.Tests
         public void FindIrisFindsBothCircles()
         {
             Iriss finder = Finder();
-            Bitmap eye = EyePicture.Load(EyePicture.Eye);
+            Bitmap eye = new Bitmap(EyePicture.Eye);
             int score = finder.getScore(ref eye);
             int[] found = finder.findIris(ref eye, score);
 
@@ -39,8 +39,8 @@ namespace LanmeVio.Tests
         public void FindIrisGivesZerosWithoutAnEyeOrOutsideTheScoreRange()
         {
             Iriss finder = Finder();
-            Bitmap flat = EyePicture.Load(EyePicture.Flat);
-            Bitmap eye = EyePicture.Load(EyePicture.Eye);
+            Bitmap flat = new Bitmap(EyePicture.Flat);
+            Bitmap eye = new Bitmap(EyePicture.Eye);
 
             Assert.Equal(0, finder.getScore(ref flat));
             Assert.Equal(new int[7], finder.findIris(ref flat, 1000));
@@ -50,7 +50,7 @@ namespace LanmeVio.Tests
         [Fact]
         public void GetMaskBitMarksTheRingOnly()
         {
-            Bitmap eye = EyePicture.Load(EyePicture.Eye);
+            Bitmap eye = new Bitmap(EyePicture.Eye);
             var mask = new Pelderio().getMaskBit(eye, 320, 240, 40, 320, 240, 120);
 
             Assert.Equal(640 * 480, mask.Count);
@@ -64,7 +64,7 @@ namespace LanmeVio.Tests
         public void FromFile2GivesTheMaskedK7Image()
         {
             Pelderio device = new Pelderio();
-            Bitmap k7 = device.fromfile2(EyePicture.Load(EyePicture.Eye), 320, 240, 40, 120);
+            Bitmap k7 = device.fromfile2(new Bitmap(EyePicture.Eye), 320, 240, 40, 120);
 
             Assert.Equal(new Size(384, 288), k7.Size);
             // The zone starts at 128, 96; the ring keeps its (contrast-raised) grey.
@@ -74,7 +74,7 @@ namespace LanmeVio.Tests
             Assert.Equal(128, k7.GetPixel(383, 144).R);
             Assert.Equal(128, k7.GetPixel(192, 2).R);
 
-            Assert.Null(device.fromfile2(EyePicture.Load(EyePicture.Eye), 100, 240, 40, 120));
+            Assert.Null(device.fromfile2(new Bitmap(EyePicture.Eye), 100, 240, 40, 120));
         }
     }
 }

@@ -110,7 +110,7 @@ namespace LanmeVio.Tests
             using (new EyePicture(EyePicture.Eye))
             {
                 Pelderio device = new Pelderio();
-                int[] found = device.fromfile1(EyePicture.Load(EyePicture.Eye));
+                int[] found = device.fromfile1(new Bitmap(EyePicture.Eye));
 
                 Assert.InRange(found[0], 37, 43);
                 Assert.InRange(found[1], 318, 322);
@@ -120,7 +120,7 @@ namespace LanmeVio.Tests
                 Assert.Equal(found[2], found[5]);
                 Assert.InRange(found[6], 41, 99);
 
-                Assert.Equal(new Size(384, 288), device.fromfile(EyePicture.Load(EyePicture.Eye)).Size);
+                Assert.Equal(new Size(384, 288), device.fromfile(new Bitmap(EyePicture.Eye)).Size);
             }
         }
     }
