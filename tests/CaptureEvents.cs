@@ -21,15 +21,12 @@ namespace LanmeVio.Tests
 
         public CaptureEvents(Pelderio device)
         {
-            // The device classes raise FrameRecieve without a null check.
-            device.FrameRecieve += (s, e) => { };
             device.captureCompletedImage += OnImage;
             device.CaptureCompletedIso += OnIso;
         }
 
         public CaptureEvents(PelderioEconSystem device)
         {
-            device.FrameRecieve += (s, e) => { };
             device.captureCompletedImage += OnImage;
             device.CaptureCompletedIso += OnIso;
         }
@@ -59,7 +56,7 @@ namespace LanmeVio.Tests
             Assert.Equal(position, iso[37]);
             Assert.Equal(7, iso[38]);
             Assert.Equal(new byte[] { 0, 0, 0, 0x0C, 0x6A, 0x50, 0x20, 0x20, 0x0D, 0x0A, 0x87, 0x0A }, iso.Skip(68).Take(12).ToArray());
-            Assert.True(iso.Length - 68 < 2490);
+            Assert.True(iso.Length - 68 <= 2490);
         }
 
         private static int BigEndianInt(byte[] b, int at)

@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
+using System.Threading;
 using LanmeVio.Api;
 using Xunit;
 
@@ -78,6 +80,49 @@ namespace LanmeVio.Tests
                 IrisEventArg whole = Capture(device, 1).Image;
                 Assert.Equal(new Size(640, 480), whole.frame.Size);
                 Assert.InRange(whole.result[3], 116, 124);
+            });
+        }
+
+        [Fact]
+        public void PreviewStopsAtTheCaptureTimeOut()
+        {
+            WithEye(device =>
+            {
+                Stopwatch clock = new Stopwatch();
+                long lastFrame = 0;
+                device.FrameRecieve += (s, e) => lastFrame = clock.ElapsedMilliseconds;
+                try
+                {
+                    Assert.True(device.SetCaptureTimeOut(1000));
+                    Assert.True(device.InitializeDevice());
+                    clock.Start();
+                    Assert.True(device.StartPreview());
+                    Thread.Sleep(2500);
+                    Assert.InRange(lastFrame, 1, 1500);
+                }
+                finally
+                {
+                    device.SetCaptureTimeOut(0);
+                }
+            });
+        }
+
+        [Fact]
+        public void CapturesWhenPreviewIsStoppedDuringACaptureAndStartedAgain()
+        {
+            WithEye(device =>
+            {
+                CaptureEvents events = new CaptureEvents(device);
+                Assert.True(device.InitializeDevice());
+                Assert.True(device.StartPreview());
+                Assert.True(device.StartAutoCapture(7, 1, true));
+                Assert.True(device.StopPreview());
+                Thread.Sleep(200);
+                Assert.False(events.ImageArrived.IsSet);
+
+                Assert.True(device.StartPreview());
+                Assert.True(device.StartAutoCapture(7, 1, true));
+                Assert.True(events.IsoArrived.Wait(CaptureEvents.Wait));
             });
         }
 

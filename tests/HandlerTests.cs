@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -12,7 +13,7 @@ namespace LanmeVio.Tests
     {
         private class Callback
         {
-            public int Height, Width, Status, Quality, Length;
+            public int Height, Width, Status, Quality, Nfiq, Length;
             public string ErrMsg;
             public bool Complete;
             public byte[] Iso;
@@ -27,7 +28,7 @@ namespace LanmeVio.Tests
             handler.CallHandler += (img, height, width, status, err, complete, iso, quality, nfiq) =>
             {
                 lock (callbacks)
-                    callbacks.Add(new Callback { Height = height, Width = width, Status = status, ErrMsg = err, Complete = complete, Iso = iso, Quality = quality, Length = img.Length });
+                    callbacks.Add(new Callback { Height = height, Width = width, Status = status, ErrMsg = err, Complete = complete, Iso = iso, Quality = quality, Nfiq = nfiq, Length = img.Length });
                 if (complete || status != 0)
                     ended.Set();
             };
@@ -75,7 +76,28 @@ namespace LanmeVio.Tests
                 Assert.Equal(0, final.Status);
                 Assert.True(final.Width == 400 && final.Height == 300 && final.Length == 400 * 300);
                 Assert.NotNull(final.Iso);
-                Assert.InRange(final.Quality, 80, 99);
+                // The iris score that the driver finds in the picture.
+                Assert.Equal(new Pelderio().fromfile1(new Bitmap(EyePicture.Eye))[6], final.Quality);
+                Assert.Equal(final.Quality, final.Nfiq);
+            }
+        }
+
+        [Fact]
+        public void BelowTheThresholdQualityItCapturesAgainUntilTheTimeout()
+        {
+            using (new EyePicture(EyePicture.Eye))
+            {
+                LanmeVioHandler handler = Handler();
+                handler.SetCaptureTimeout(1500);
+                handler.SetThresholdQuality(100);
+                Assert.Equal(0, handler.InitDevice(0));
+
+                handler.BeginCapture();
+                Assert.True(ended.Wait(CaptureEvents.Wait));
+                handler.unInitDevice();
+
+                Assert.Equal(PelderioUtil.CaptTimeOut, callbacks.First(c => c.Status != 0).Status);
+                Assert.DoesNotContain(callbacks, c => c.Complete);
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Threading;
 using Xunit;
@@ -81,23 +82,54 @@ namespace LanmeVio.Tests
         }
 
         [Fact]
-        public void ShortCaptureTimeOutOnAFlatPictureRaisesCaptureTimeout()
+        public void CaptureTimeOutOnAFlatPictureRaisesCaptureTimeoutOnTime()
         {
             using (new EyePicture(EyePicture.Flat))
             {
                 Pelderio device = new Pelderio();
                 ManualResetEventSlim timedOut = new ManualResetEventSlim();
-                device.CaptureTimeout += s => timedOut.Set();
+                Stopwatch clock = new Stopwatch();
+                long elapsed = 0;
+                device.CaptureTimeout += s => { elapsed = clock.ElapsedMilliseconds; timedOut.Set(); };
                 try
                 {
-                    Assert.True(device.SetCaptureTimeOut(300));
+                    Assert.True(device.SetCaptureTimeOut(1000));
+                    clock.Start();
                     CaptureEvents events = Capture(device, 7);
                     Assert.True(timedOut.Wait(CaptureEvents.Wait));
                     Assert.False(events.ImageArrived.IsSet);
+                    Assert.InRange(elapsed, 1000, 1600);
                 }
                 finally
                 {
                     // The timeout is static: turn it off for the other tests.
+                    device.SetCaptureTimeOut(0);
+                    device.finalizeDevice();
+                }
+            }
+        }
+
+        [Fact]
+        public void AutoCaptureAfterAPreviewLongerThanTheTimeOutStillCaptures()
+        {
+            using (new EyePicture(EyePicture.Eye))
+            {
+                Pelderio device = new Pelderio();
+                CaptureEvents events = new CaptureEvents(device);
+                ManualResetEventSlim timedOut = new ManualResetEventSlim();
+                device.CaptureTimeout += s => timedOut.Set();
+                try
+                {
+                    Assert.True(device.SetCaptureTimeOut(2000));
+                    Assert.True(device.InitializeDevice());
+                    Assert.True(device.StartPreview());
+                    Thread.Sleep(2300);
+                    Assert.True(device.StartAutoCapture(7, 1, true));
+                    Assert.True(events.IsoArrived.Wait(CaptureEvents.Wait));
+                    Assert.False(timedOut.IsSet);
+                }
+                finally
+                {
                     device.SetCaptureTimeOut(0);
                     device.finalizeDevice();
                 }

@@ -66,6 +66,7 @@ namespace LanmeVio
         private byte[] rawImagebyte;
         private int rawWidth;
         private int rawHeight;
+        private int rawQuality;
 
         public void BeginCapture()
         {
@@ -74,12 +75,13 @@ namespace LanmeVio
                 // Does nothing until InitDevice has succeeded.
                 if(isInit)
                 {
-                    obj.StartPreview();
-                    obj.StartAutoCapture(7, 0, true);
-                    // The timeout window starts here; with captureTimeOut 5000 and start at
-                    // 10:00:00.000, frames after 10:00:05.000 report a timeout.
+                    // The timeout window starts here, before the first frame can arrive; with
+                    // captureTimeOut 5000 and start at 10:00:00.000, frames after 10:00:05.000
+                    // report a timeout.
                     startDD = DateTime.Now;
                     stop = startDD.AddMilliseconds(captureTimeOut);
+                    obj.StartPreview();
+                    obj.StartAutoCapture(7, 0, true);
                 }
             }
             catch(Exception ex)
@@ -255,6 +257,8 @@ namespace LanmeVio
 
                 CallHandler(imgData, resizeImage1.Height, resizeImage1.Width, (int)PelderioUtil.CaptTimeOut,
                     PelderioUtil.getErrorString((int)PelderioUtil.CaptTimeOut), false, null, 0, 0);
+                tempframe.Dispose();
+                resizeImage1.Dispose();
             }
             else
             {
@@ -263,11 +267,14 @@ namespace LanmeVio
                 Byte[] imgData = BitmapToByteArray(resizeImage1);
 
                 CallHandler(imgData, resizeImage1.Height, resizeImage1.Width, (int)0, "", false, null, 0, 0);
+                tempframe.Dispose();
+                resizeImage1.Dispose();
             }
         }
 
         /// <summary>
-        /// Only stores the image; the caller is notified when the ISO template arrives.
+        /// Only stores the image and its quality, the iris score in result[6]; the caller is
+        /// notified when the ISO template arrives.
         /// </summary>
         private void CaptureCompletedImage(object sender, IrisEventArg arg)
         {
@@ -275,19 +282,27 @@ namespace LanmeVio
             rawImagebyte = BitmapToByteArray(tempframe);
             rawWidth = tempframe.Width;
             rawHeight = tempframe.Height;
+            rawQuality = arg.result[6];
+            tempframe.Dispose();
         }
         private void CaptureCompletedIso(object sender, byte[] ISO)
         {
             try
             {
-                Random rnd = new Random();
-                // The upper bound is exclusive, so the value lies in 80 to 99.
-                int nfiq = rnd.Next(80, 100);
+                int nfiq = rawQuality;
                 obj.StopAutoCapture();
                 obj.StopPreview();
+                // Below the threshold quality the capture starts again, until the frame handler
+                // reports the timeout.
+                if (nfiq < quality)
+                {
+                    obj.StartPreview();
+                    obj.StartAutoCapture(7, 0, true);
+                    return;
+                }
 
                 // If no image event came first, rawImagebyte is null and the sizes are 0.
-                CallHandler(rawImagebyte, rawHeight, rawWidth, 0, "", true, ISO, nfiq, 93);
+                CallHandler(rawImagebyte, rawHeight, rawWidth, 0, "", true, ISO, nfiq, nfiq);
             }
             catch (Exception ex)
             {

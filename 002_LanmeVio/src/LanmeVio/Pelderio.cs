@@ -81,6 +81,8 @@ namespace LanmeVio
         DateTime stop;
         DateTime startDD;
         private bool isAutocaptureStart = false;
+        private Thread captureThread;
+        private readonly object captureLock = new object();
         Bitmap pbmp = null;
         int framecount=0;
         int skepframe=0;
@@ -198,13 +200,20 @@ namespace LanmeVio
                         CapKind = kind;
                         pcontrol = StopPreview;
                         result = true;
-                        // Only the first start after initialization or a stop spawns pCheck. The
-                        // thread is a foreground thread and keeps the process alive until capture
-                        // stops.
+                        // The timeout window starts again with the capture.
+                        if (captureTimeOut > 0)
+                        {
+                            startDD = System.DateTime.Now;
+                            stop = startDD.AddMilliseconds((double)captureTimeOut);
+                        }
+                        // Only the first start after initialization or a stop spawns pCheck; an
+                        // older worker then leaves its loop, and the new one waits for it to end.
+                        // The thread is a foreground thread and keeps the process alive until
+                        // capture stops.
                         if (!isAutocaptureStart)
                         {
-                            Thread t1 = new Thread(new ThreadStart(pCheck));
-                            t1.Start();
+                            captureThread = new Thread(new ThreadStart(pCheck));
+                            captureThread.Start();
                         }
                         isAutocaptureStart = true;
                     }
@@ -214,8 +223,8 @@ namespace LanmeVio
                 return result;
         }
         /// <summary>
-        /// Same as the three-argument overload, except that a positive captureTimeOut also restarts
-        /// the deadline.
+        /// Same as the three-argument overload, except that CaptureTime first replaces the capture
+        /// timeout.
         /// </summary>
         public bool StartAutoCapture(int kind, int position, bool StopPreview,int CaptureTime)
         {
@@ -234,6 +243,7 @@ namespace LanmeVio
                         CapKind = kind;
                         pcontrol = StopPreview;
                         result = true;
+                        captureTimeOut = CaptureTime;
                         if (captureTimeOut > 0)
                         {
                             startDD = System.DateTime.Now;
@@ -241,8 +251,8 @@ namespace LanmeVio
                         }
                         if (!isAutocaptureStart)
                         {
-                            Thread t1 = new Thread(new ThreadStart(pCheck));
-                            t1.Start();
+                            captureThread = new Thread(new ThreadStart(pCheck));
+                            captureThread.Start();
                         }
                         isAutocaptureStart = true;
                     }
@@ -401,7 +411,7 @@ namespace LanmeVio
             if (preview)
             {
                 DateTime curD = System.DateTime.Now;
-                if ((curD - stop).TotalMilliseconds > captureTimeOut && captureTimeOut > 0)
+                if ((curD - startDD).TotalMilliseconds > captureTimeOut && captureTimeOut > 0)
                 {
                     Timeout = true;
                 }
@@ -427,7 +437,7 @@ namespace LanmeVio
                                             // Preview frames carry an all-zero result array
                                             // because no detection has run on them. This handler
                                             // runs on the camera thread, not the UI thread.
-                                            FrameRecieve(this, new NewFrameEventArgs(img1, 0, qq));
+                                            FrameRecieve?.Invoke(this, new NewFrameEventArgs(img1, 0, qq));
                                         }
                                 }
                                
@@ -447,6 +457,8 @@ namespace LanmeVio
                                         next = false;
                                     }
                                 }
+                                img.Dispose();
+                                img1.Dispose();
                             }
                             else
                             {
@@ -566,17 +578,18 @@ namespace LanmeVio
         }
 
        /// <summary>
-       /// Worker loop started by StartAutoCapture. It runs until startcapture is cleared, and only
-       /// one loop should exist per session, which isAutocaptureStart guards. Every capture event
-       /// it raises runs on this thread.
+       /// Worker loop started by StartAutoCapture. It runs until startcapture is cleared or a newer
+       /// worker has been started, and captureLock keeps the newer one waiting until it has ended.
+       /// Every capture event it raises runs on this thread.
        /// </summary>
        private void pCheck()
         {
             #region------check Auto Capture-------
+            Monitor.Enter(captureLock);
             try
             {
                 
-                while (startcapture)
+                while (startcapture && captureThread == Thread.CurrentThread)
                 {
                     // The CaptureTimeout handler runs here. StopAutoCapture clears startcapture,
                     // so the loop ends after this pass.
@@ -647,7 +660,7 @@ namespace LanmeVio
                                 // the last start or capture. The acceptance test below relaxes as
                                 // this count grows.
                                 if (bb[6] > 40) framecount++;
-                                if (cc4 + cc2 < 480 || cc2 > 0)
+                                if (cc4 < 480 && cc2 > 0)
                                 {
                                     // A frame is accepted when its score is between 40 and 100 and
                                     // r8 clears a bar that drops with framecount. The bar is 400
@@ -681,7 +694,7 @@ namespace LanmeVio
                                             {
                                                 ChCount = 1;
                                                 pbmp = null;
-                                                captureCompletedImage(this, new IrisEventArg(bb, tbmp, cpk));
+                                                captureCompletedImage?.Invoke(this, new IrisEventArg(bb, tbmp, cpk));
                                             }
                                             tbmp = null;
                                             next = true;
@@ -803,7 +816,7 @@ namespace LanmeVio
 
                                                 File.Delete(tempPath);
 
-                                                if (iImg.Length < 2490)
+                                                if (iImg.Length <= 2490)
                                                 {
                                                     byte[] iso_byte = toIIR_2011(iImg, 0, 0, 0, 0, 0, 0, orb.Height, orb.Width, 8, IrisPosition, 7);
                                                     if (iso_byte != null)
@@ -816,7 +829,7 @@ namespace LanmeVio
                                                             // image. The image event is raised before the ISO
                                                             // record event.
                                                             Bitmap nwnw = new Bitmap(orb, new Size(400, 300));
-                                                            captureCompletedImage(this, new IrisEventArg(bb, nwnw, cpk));
+                                                            captureCompletedImage?.Invoke(this, new IrisEventArg(bb, nwnw, cpk));
                                                             CaptureCompletedIso(this, iso_byte);
                                                         }
                                                     }
@@ -861,8 +874,15 @@ namespace LanmeVio
                 GC.WaitForFullGCComplete();
             }
             catch (PelderioException eo) { throw eo; }
-            catch (Exception e) { next = true; }
+            catch (Exception e)
+            {
                 next = true;
+                // A worker that fails frees the guard, so the next start spawns a new one.
+                if (captureThread == Thread.CurrentThread)
+                    isAutocaptureStart = false;
+            }
+                next = true;
+            Monitor.Exit(captureLock);
                 #endregion
         }
 
@@ -1054,7 +1074,8 @@ namespace LanmeVio
         }
 
         /// <summary>
-        /// Always returns true. It also clears startcapture, which ends a running pCheck loop.
+        /// Always returns true. It also clears startcapture, which ends a running pCheck loop, so
+        /// the next StartAutoCapture spawns a new one.
         /// </summary>
         public bool StopPreview()
         {
@@ -1076,6 +1097,7 @@ namespace LanmeVio
                     preview1 = true;
                     startcapture = false;
                 }
+                isAutocaptureStart = false;
             }
             catch (Exception e) { }
             return r;
@@ -1275,7 +1297,7 @@ namespace LanmeVio
 
             Bitmap s = new Bitmap(image.Width, image.Height, PixelFormat.Format32bppArgb);
             BitmapData BD1 = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-            BitmapData BD2 = s.LockBits(new Rectangle(0, 0, s.Width, s.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            BitmapData BD2 = s.LockBits(new Rectangle(0, 0, s.Width, s.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
 
 
             int avg = 0;

@@ -65,6 +65,10 @@ namespace LanmeVio.Api
 
         private Boolean isAutocaptureStart = false;
 
+        private Thread captureThread;
+
+        private readonly object captureLock = new object();
+
         public uint device_handler;
 
         #endregion
@@ -186,6 +190,7 @@ namespace LanmeVio.Api
 
 
             newframe(curBitmap);
+            curBitmap.Dispose();
         }
         
         
@@ -374,11 +379,12 @@ namespace LanmeVio.Api
                             pcontrol = StopPreview;
                             isValue = true;
                             // Only one worker thread is started; a later call while it runs just
-                            // re-arms the capture parameters.
+                            // re-arms the capture parameters. A worker from before a stop leaves
+                            // its loop, and the new one waits for it to end.
                             if (!isAutocaptureStart)
                             {
-                                Thread autoCaptureThread = new Thread(pCheck);
-                                autoCaptureThread.Start();
+                                captureThread = new Thread(pCheck);
+                                captureThread.Start();
                             }
                             isAutocaptureStart = true;
 
@@ -426,8 +432,8 @@ namespace LanmeVio.Api
 
                             if (!isAutocaptureStart)
                             {
-                                Thread autoCaptureThread = new Thread(pCheck);
-                                autoCaptureThread.Start();
+                                captureThread = new Thread(pCheck);
+                                captureThread.Start();
                             }
                             isAutocaptureStart = true;
 
@@ -549,10 +555,10 @@ namespace LanmeVio.Api
             {
 
                 DateTime now = DateTime.Now;
-                // The timeout counts from stop, itself set captureTimeOut ms after the start, so
-                // preview actually ends about twice captureTimeOut after it began; with
-                // captureTimeOut <= 0 it never times out.
-                if ((now - stop).TotalMilliseconds > captureTimeOut && captureTimeOut > 0)
+                // The timeout counts from startDD, set when preview starts or the timeout is set,
+                // so preview ends captureTimeOut after it; with captureTimeOut <= 0 it never times
+                // out.
+                if ((now - startDD).TotalMilliseconds > captureTimeOut && captureTimeOut > 0)
                 {
                     StopPreview();
                     StopAutoCapture();
@@ -582,7 +588,7 @@ namespace LanmeVio.Api
                                         {
 
                                             int[] kInt = new int[7];
-                                            FrameRecieve(this, new NewFrameEventArgs(bmp, 0, kInt));
+                                            FrameRecieve?.Invoke(this, new NewFrameEventArgs(bmp, 0, kInt));
 
                                         }
 
@@ -615,6 +621,7 @@ namespace LanmeVio.Api
                                     }
 
                                 }
+                                Oimg.Dispose();
 
 
                             }
@@ -666,15 +673,17 @@ namespace LanmeVio.Api
        
         /// <summary>
         /// Worker loop started by StartAutoCapture; it polls nextth for as long as startcapture is
-        /// set, and does not sleep between polls.
+        /// set and no newer worker has been started, and does not sleep between polls. captureLock
+        /// keeps a newer worker waiting until this one has ended.
         /// </summary>
         private void pCheck()
         {
+            Monitor.Enter(captureLock);
 
             try
             {
 
-                while (startcapture)
+                while (startcapture && captureThread == Thread.CurrentThread)
                 {
 
                     if (nextth)
@@ -850,11 +859,12 @@ namespace LanmeVio.Api
 
 
                                                 File.Delete(tempPath);
+                                                Marshal.FreeHGlobal(pnt);
 
 
-                                                // Strictly under 2490, so output of exactly 2490
-                                                // bytes leaves the loop yet produces no record.
-                                                if (jKDATA.Length< 2490)
+                                                // The loop leaves the encoded file at most 2490
+                                                // bytes long.
+                                                if (jKDATA.Length<= 2490)
                                                 {
                                                     
                                                     //bmp encoded within sdk
@@ -873,7 +883,7 @@ namespace LanmeVio.Api
                                                         {
 
 
-                                                            captureCompletedImage(this, new IrisEventArg(kInt, mp,
+                                                            captureCompletedImage?.Invoke(this, new IrisEventArg(kInt, mp,
                                                                 kind));
                                                             CaptureCompletedIso(this, resdata);
                                                         }
@@ -948,8 +958,12 @@ namespace LanmeVio.Api
             catch (Exception e)
             {
                 next = true;
+                // A worker that fails frees the guard, so the next start spawns a new one.
+                if (captureThread == Thread.CurrentThread)
+                    isAutocaptureStart = false;
             }
             next = true;
+            Monitor.Exit(captureLock);
 
         }
 
@@ -1176,13 +1190,15 @@ namespace LanmeVio.Api
                         {
                             setCallback(oncall); 
                             int ret = BISL_Start_Preview(device_handler);
-                            preview = true;
-                            isValue = true;
-                            preview1 = true;
+                            if (ret == 0)
+                            {
+                                preview = true;
+                                isValue = true;
+                                preview1 = true;
+                            }
                         }
-                        else
+                        else if (BISL_Start_Preview(device_handler) == 0)
                         {
-                            BISL_Start_Preview(device_handler);
                             preview = true;
                             isValue = true;
                         }
@@ -1224,7 +1240,7 @@ namespace LanmeVio.Api
         }
         /// <summary>
         /// Both branches clear startcapture, so stopping preview also stops the worker loop the
-        /// next time it checks.
+        /// next time it checks, and the next StartAutoCapture starts a new one.
         /// </summary>
         public Boolean StopPreview()
         {
@@ -1249,6 +1265,7 @@ namespace LanmeVio.Api
                     startcapture = false;
 
                 }
+                isAutocaptureStart = false;
 
             }
             catch (Exception e)
@@ -1259,8 +1276,9 @@ namespace LanmeVio.Api
         }
 
         /// <summary>
-        /// Deinitialises the device and clears init and the preview flags, so that InitializeDevice
-        /// initialises it again; returns true then, and when the device was never initialised.
+        /// Deinitialises the device and clears init, the preview flags and a running capture, so that
+        /// InitializeDevice initialises it again; returns true then, and when the device was never
+        /// initialised.
         /// </summary>
         public Boolean finalizeDevice()
         {
@@ -1273,6 +1291,7 @@ namespace LanmeVio.Api
                     init = false;
                     preview = false;
                     preview1 = false;
+                    startcapture = false;
                     isValue = true;
 
 
@@ -1383,7 +1402,7 @@ namespace LanmeVio.Api
             Bitmap dstImage = new Bitmap(image.Width, image.Height, PixelFormat.Format32bppArgb);
 
             BitmapData srcImageData = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-            BitmapData dstImageData = dstImage.LockBits(new Rectangle(0, 0, dstImage.Width, dstImage.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            BitmapData dstImageData = dstImage.LockBits(new Rectangle(0, 0, dstImage.Width, dstImage.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
 
             int sum = 0;
             byte* pSrc = (byte*)srcImageData.Scan0.ToPointer();
