@@ -81,24 +81,18 @@ namespace LanmeVio.Tests
             });
         }
 
-        [Fact]
-        public void CaptureTimeOutOnAFlatPictureRaisesCaptureTimeoutOnTime()
+        /// <summary>
+        /// Runs the checks on a device with the given capture timeout, and turns it off after.
+        /// </summary>
+        private static void WithTimeOut(string picture, int timeout, Action<Pelderio> check)
         {
-            using (new EyePicture(EyePicture.Flat))
+            using (new EyePicture(picture))
             {
                 Pelderio device = new Pelderio();
-                ManualResetEventSlim timedOut = new ManualResetEventSlim();
-                Stopwatch clock = new Stopwatch();
-                long elapsed = 0;
-                device.CaptureTimeout += s => { elapsed = clock.ElapsedMilliseconds; timedOut.Set(); };
                 try
                 {
-                    Assert.True(device.SetCaptureTimeOut(1000));
-                    clock.Start();
-                    CaptureEvents events = Capture(device, 7);
-                    Assert.True(timedOut.Wait(CaptureEvents.Wait));
-                    Assert.False(events.ImageArrived.IsSet);
-                    Assert.InRange(elapsed, 1000, 1600);
+                    Assert.True(device.SetCaptureTimeOut(timeout));
+                    check(device);
                 }
                 finally
                 {
@@ -110,30 +104,37 @@ namespace LanmeVio.Tests
         }
 
         [Fact]
+        public void CaptureTimeOutOnAFlatPictureRaisesCaptureTimeoutOnTime()
+        {
+            WithTimeOut(EyePicture.Flat, 1000, device =>
+            {
+                ManualResetEventSlim timedOut = new ManualResetEventSlim();
+                Stopwatch clock = new Stopwatch();
+                long elapsed = 0;
+                device.CaptureTimeout += s => { elapsed = clock.ElapsedMilliseconds; timedOut.Set(); };
+                clock.Start();
+                CaptureEvents events = Capture(device, 7);
+                Assert.True(timedOut.Wait(CaptureEvents.Wait));
+                Assert.False(events.ImageArrived.IsSet);
+                Assert.InRange(elapsed, 1000, 1600);
+            });
+        }
+
+        [Fact]
         public void AutoCaptureAfterAPreviewLongerThanTheTimeOutStillCaptures()
         {
-            using (new EyePicture(EyePicture.Eye))
+            WithTimeOut(EyePicture.Eye, 2000, device =>
             {
-                Pelderio device = new Pelderio();
                 CaptureEvents events = new CaptureEvents(device);
                 ManualResetEventSlim timedOut = new ManualResetEventSlim();
                 device.CaptureTimeout += s => timedOut.Set();
-                try
-                {
-                    Assert.True(device.SetCaptureTimeOut(2000));
-                    Assert.True(device.InitializeDevice());
-                    Assert.True(device.StartPreview());
-                    Thread.Sleep(2300);
-                    Assert.True(device.StartAutoCapture(7, 1, true));
-                    Assert.True(events.IsoArrived.Wait(CaptureEvents.Wait));
-                    Assert.False(timedOut.IsSet);
-                }
-                finally
-                {
-                    device.SetCaptureTimeOut(0);
-                    device.finalizeDevice();
-                }
-            }
+                Assert.True(device.InitializeDevice());
+                Assert.True(device.StartPreview());
+                Thread.Sleep(2300);
+                Assert.True(device.StartAutoCapture(7, 1, true));
+                Assert.True(events.IsoArrived.Wait(CaptureEvents.Wait));
+                Assert.False(timedOut.IsSet);
+            });
         }
 
         [Fact]
