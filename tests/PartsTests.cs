@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using BrireFen.Core;
+using AForge.Core;
 using LanmeVio.Api;
 using UIDAI_Registered_Devices.XML;
 using Xunit;

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
-using BrireFen.Core;
-using BrireFen.Video.DirectShow;
+using AForge.Core;
+using AForge.Video.DirectShow;
 
 namespace LanmeVio
 {

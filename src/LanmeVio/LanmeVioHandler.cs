@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using BrireFen.Core;
+using AForge.Core;
 
 
 namespace LanmeVio

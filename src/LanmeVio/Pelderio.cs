@@ -7,9 +7,9 @@ using System.Runtime.InteropServices;
 using System.IO;
 using System.Windows.Forms;
 using System.Threading;
-using BrireFen.Video;
-using BrireFen.Video.DirectShow;
-using BrireFen.Controls;
+using AForge.Video;
+using AForge.Video.DirectShow;
+using AForge.Controls;
 using System.ComponentModel;
 
 namespace LanmeVio
@@ -406,7 +406,7 @@ namespace LanmeVio
         /// Runs on the camera's frame thread. Once a timeout has passed, frames are dropped without
         /// any preview until Timeout is cleared by StartAutoCapture or SetCaptureTimeOut.
         /// </summary>
-        private void newframe(Object sender, BrireFen.Video.NewFrameEventArgs eventArgs)
+        private void newframe(Object sender, AForge.Video.NewFrameEventArgs eventArgs)
         {
             if (preview)
             {

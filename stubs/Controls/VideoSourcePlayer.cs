@@ -1,9 +1,9 @@
-// Stand-in for BrireFen.Controls' video player control, which no registry serves: it only passes
+// Stand-in for AForge.Controls' video player control, which no registry serves: it only passes
 // Start and Stop on to its video source, with the members that the project calls.
 using System.Windows.Forms;
-using BrireFen.Video.DirectShow;
+using AForge.Video.DirectShow;
 
-namespace BrireFen.Controls
+namespace AForge.Controls
 {
     public class VideoSourcePlayer : Control
     {

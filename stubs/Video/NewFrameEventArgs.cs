@@ -1,9 +1,9 @@
-// Stand-in for BrireFen.Video, the video library that no registry serves: the frame event of a
+// Stand-in for AForge.Video, the video library that no registry serves: the frame event of a
 // video source, with only the members that the project calls.
 using System;
 using System.Drawing;
 
-namespace BrireFen.Video
+namespace AForge.Video
 {
     /// <summary>
     /// Raised by a video source for every new frame; the source owns Frame, so a handler that keeps

@@ -1,7 +1,7 @@
 using System;
-using BrireFen;
-using BrireFen.Controls;
-using BrireFen.Video.DirectShow;
+using AForge;
+using AForge.Controls;
+using AForge.Video.DirectShow;
 using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;

@@ -1,11 +1,11 @@
-// Stand-in for the DirectShow device list of BrireFen.Video.DirectShow: neither DirectShow nor the
+// Stand-in for the DirectShow device list of AForge.Video.DirectShow: neither DirectShow nor the
 // USB scanner exists here. When STANDIN_CAMERA names a picture file, the video input devices are
 // one stand-in scanner (see VideoCaptureDevice); otherwise there are none.
 using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace BrireFen.Video.DirectShow
+namespace AForge.Video.DirectShow
 {
     public static class FilterCategory
     {

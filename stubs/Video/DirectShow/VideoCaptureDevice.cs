@@ -1,4 +1,4 @@
-// Stand-in for the scanner's DirectShow camera of BrireFen.Video.DirectShow, which doesn't exist
+// Stand-in for the scanner's DirectShow camera of AForge.Video.DirectShow, which doesn't exist
 // here: once started it raises NewFrame with a fresh 640 x 480 copy (the scanner's resolution) of
 // the picture that STANDIN_CAMERA names, about 30 times a second on a background thread, until
 // it is stopped.
@@ -7,7 +7,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Threading;
 
-namespace BrireFen.Video.DirectShow
+namespace AForge.Video.DirectShow
 {
     public class VideoCaptureDevice
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace BrireFen.Core
+namespace AForge.Core
 {
     /// <summary>
     /// A thread-safe subclass of <see cref="System.Random"/>.

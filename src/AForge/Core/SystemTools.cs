@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace BrireFen.Core
+namespace AForge.Core
 {
     /// <summary>
     /// Thin wrappers over the C runtime copy and fill routines exported by ntdll; no bounds or null
