@@ -16,7 +16,7 @@ namespace LanmeVio
         /// </summary>
         private const byte MaskGrey = 128;
         /// <summary>
-        /// The vertical step in grey that Eylids takes for an edge.
+        /// The vertical step in grey that Eyelids takes for an edge.
         /// </summary>
         private const int EdgeStep = 40;
         /// <summary>
@@ -54,7 +54,7 @@ namespace LanmeVio
         /// <summary>
         /// Marks the strong horizontal edges, where eyelids lie, white (255) and the rest black.
         /// </summary>
-        public static Bitmap Eylids(Bitmap source)
+        public static Bitmap Eyelids(Bitmap source)
         {
             int width = source.Width, height = source.Height;
             byte[] grey = Luma(source);

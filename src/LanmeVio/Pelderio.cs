@@ -85,7 +85,7 @@ namespace LanmeVio
         private readonly object captureLock = new object();
         Bitmap pbmp = null;
         int framecount=0;
-        int skepframe=0;
+        int skipframe=0;
         int count = 0;
         int contron = 0;
         bool disposed = false;
@@ -106,7 +106,7 @@ namespace LanmeVio
             tempPath = System.IO.Path.GetTempPath();
             tempPath += "\\ccc.jp2";
             setInnerRadius(20, 50);
-            setOuterRadiud(110, 200);
+            setOuterRadius(110, 200);
             setQualityScore(180, 6000);
             irisobj.fact = fact;
             // Disables the Windows Forms cross-thread check for the whole process. Events are
@@ -125,7 +125,7 @@ namespace LanmeVio
             irisobj.PupilMaxR = max/fact;
         }
 
-        private void setOuterRadiud(int min,int max)
+        private void setOuterRadius(int min,int max)
         {
             limbusRadiusMax = max;
             limbusRadiusMin = min;
@@ -169,7 +169,7 @@ namespace LanmeVio
         {
             Timeout = false;
             framecount = 0;
-            skepframe = 0;
+            skipframe = 0;
             bool result = false;
             if (preview)
             {
@@ -186,7 +186,7 @@ namespace LanmeVio
         public bool StartAutoCapture(int kind,int position,bool StopPreview)
         {
             framecount = 0;
-            skepframe = 0;
+            skipframe = 0;
             Timeout = false;
             bool result = false;
             try
@@ -230,7 +230,7 @@ namespace LanmeVio
         {
             Timeout = false;
             framecount = 0;
-            skepframe = 0;
+            skipframe = 0;
             bool result = false;
             try
             {
@@ -613,7 +613,7 @@ namespace LanmeVio
                             int[] qq1 = { 0, 0, 0, 0, 0, 0, 0 };
                             if (startcapture )
                             {
-                                skepframe++;
+                                skipframe++;
                                 DateTime curD = System.DateTime.Now;
                                 Bitmap img1 = irisobj.Grayscale(img);
                                 byte[] data = BitmapToByteArray(img1);
@@ -1341,7 +1341,7 @@ namespace LanmeVio
                 iris.radius = ir;
                 Bitmap ori = ExtBitmap.Contrast(bmp, 15);
 
-                Bitmap lid = ExtBitmap.Eylids(ori);
+                Bitmap lid = ExtBitmap.Eyelids(ori);
                 Bitmap iso = ExtBitmap.getEyelids(lid, pupil, iris, ori);
                 return iso;
             }
@@ -1423,7 +1423,7 @@ namespace LanmeVio
         /// Builds the iris record around the J2K bytes in data. Fields are written in a fixed
         /// order, and changing any size changes the totals below.
         /// </summary>
-        private static byte[] toIIR_2011(byte[] data, int largecenx, int largecety, int largeradius, int smallcenx, int smallcety, int smallradius, int heght, int width, int kind, int subtype,int kindi)
+        private static byte[] toIIR_2011(byte[] data, int largecenx, int largecety, int largeradius, int smallcenx, int smallcety, int smallradius, int height, int width, int kind, int subtype,int kindi)
         {
             DateTime dodo = System.DateTime.Now;
            int dd1= Convert.ToInt32(dodo.ToString("yyyy"));
@@ -1499,7 +1499,7 @@ namespace LanmeVio
 
             dd.WriteShort((Int16)width);
             //Write Height
-            dd.WriteShort((Int16)heght);
+            dd.WriteShort((Int16)height);
 
             //IRIS_PROPERTIES_1
             dd.WriteBytes((byte)8);

@@ -282,7 +282,7 @@ namespace LanmeVio.Api
             // Pixel radii are divided by fact before being handed to irisobj, so they stay in the
             // scale of the resized frames it sees.
             setInnerRadius(20, 50);
-            setOuterRadiud(110, 200);
+            setOuterRadius(110, 200);
             setQualityScore(20, 6000);
             irisobj.fact = fact;
             System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = false;
@@ -308,7 +308,7 @@ namespace LanmeVio.Api
             irisobj.PupilMaxR = max/fact;
         }
 
-        private void setOuterRadiud(int min, int max)
+        private void setOuterRadius(int min, int max)
         {
             limbusRadiusMax = max;
             limbusRadiusMin = min;
@@ -1476,7 +1476,7 @@ namespace LanmeVio.Api
                 lcir.radius = ir;
 
                 Bitmap bmpCop = ExtBitmap.Contrast(bmp, 15);
-                Bitmap eye = ExtBitmap.Eylids(bmpCop);
+                Bitmap eye = ExtBitmap.Eyelids(bmpCop);
                 Bitmap bmp2 =
     ExtBitmap.getEyelids(eye, pcir, lcir, bmpCop);
 
@@ -1577,7 +1577,7 @@ namespace LanmeVio.Api
         /// depends on the header size staying exactly as written.
         /// </summary>
         private static byte[] toIIR_2011(byte[] data, int largecenx, int largecety, int largeradius, int smallcenx, int smallcety, int smallradius,
-            int heght, int width, int kind, int subtype, int kindi)
+            int height, int width, int kind, int subtype, int kindi)
         {
             System.DateTime now = DateTime.Now;
             int yyyy = System.Convert.ToInt32(now.ToString("yyyy"));
@@ -1670,7 +1670,7 @@ namespace LanmeVio.Api
             stream.WriteShort((short)(width)); //image width
 
 
-            stream.WriteShort((short)(heght));
+            stream.WriteShort((short)(height));
 
             stream.WriteBytes((byte)8);//depth of image
 
