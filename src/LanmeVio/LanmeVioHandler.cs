@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using AForge.Core;
+using SearchLibrary;
 
 
 namespace LanmeVio
@@ -81,7 +82,7 @@ namespace LanmeVio
                     startDD = DateTime.Now;
                     stop = startDD.AddMilliseconds(captureTimeOut);
                     obj.StartPreview();
-                    obj.StartAutoCapture(7, 0, true);
+                    obj.StartAutoCapture((int)Constants.ISOTYPE, (int)Constants.NOT_KNOWN, true);
                 }
             }
             catch(Exception ex)
@@ -297,7 +298,7 @@ namespace LanmeVio
                 if (nfiq < quality)
                 {
                     obj.StartPreview();
-                    obj.StartAutoCapture(7, 0, true);
+                    obj.StartAutoCapture((int)Constants.ISOTYPE, (int)Constants.NOT_KNOWN, true);
                     return;
                 }
 

@@ -11,6 +11,7 @@ using AForge.Video;
 using AForge.Video.DirectShow;
 using AForge.Controls;
 using System.ComponentModel;
+using SearchLibrary;
 
 namespace LanmeVio
 {
@@ -191,7 +192,8 @@ namespace LanmeVio
             bool result = false;
             try
             {
-                if ((position == 1 || position == 2|| position == 0) && (kind == 1 || kind == 2 || kind == 3 || kind == 7))
+                if ((position == (int)Constants.RIGHT_SIDE || position == (int)Constants.LEFT_SIDE || position == (int)Constants.NOT_KNOWN)
+                    && (kind == (int)Constants.ACQ_SINGLE_ATTEMPT || kind == (int)Constants.ACQ_MULTIPLE_ATTEMPT || kind == (int)Constants.TICKET || kind == (int)Constants.ISOTYPE))
                 {
                     if (preview)
                     {
@@ -234,7 +236,8 @@ namespace LanmeVio
             bool result = false;
             try
             {
-                if ((position == 1 || position == 2 || position == 0) && (kind == 1 || kind == 2 || kind == 3 || kind == 7))
+                if ((position == (int)Constants.RIGHT_SIDE || position == (int)Constants.LEFT_SIDE || position == (int)Constants.NOT_KNOWN)
+                    && (kind == (int)Constants.ACQ_SINGLE_ATTEMPT || kind == (int)Constants.ACQ_MULTIPLE_ATTEMPT || kind == (int)Constants.TICKET || kind == (int)Constants.ISOTYPE))
                 {
                     if (preview)
                     {
@@ -676,7 +679,7 @@ namespace LanmeVio
                                         // Kinds 1 and 2 deliver the whole grayscale frame at once,
                                         // with BioQuality in bb[7]. They then also build and send
                                         // the K7 record for the same frame.
-                                        if (CapKind == 1 || this.CapKind == 2)
+                                        if (CapKind == (int)Constants.ACQ_SINGLE_ATTEMPT || this.CapKind == (int)Constants.ACQ_MULTIPLE_ATTEMPT)
                                         {
 
                                             framecount = 0;
@@ -765,7 +768,7 @@ namespace LanmeVio
                                                 Marshal.FreeHGlobal(xx1);
                                             }
                                         }
-                                        else if (CapKind == 3 && (bb2 > 0 && cc2 > 0 && cc3 < img_w && cc4 < img_h))
+                                        else if (CapKind == (int)Constants.TICKET && (bb2 > 0 && cc2 > 0 && cc3 < img_w && cc4 < img_h))
                                         {
                                             framecount = 0;
                                             ChCount = 1;
@@ -779,7 +782,7 @@ namespace LanmeVio
                                             tbmp = null;
                                         }
                                         
-                                        else if (CapKind == 7 && (bb2 > 0 && cc2 > 0 && cc3 < img_w && cc4 < img_h))
+                                        else if (CapKind == (int)Constants.ISOTYPE && (bb2 > 0 && cc2 > 0 && cc3 < img_w && cc4 < img_h))
                                         {
                                             framecount = 0;
                                             ChCount = 1;
@@ -929,7 +932,7 @@ namespace LanmeVio
                         {
                             DateTime curD1 = System.DateTime.Now;
                             long msdd = Math.Abs(curD1.Millisecond - curD.Millisecond);
-                            if (CapKind == 1 || CapKind == 2)
+                            if (CapKind == (int)Constants.ACQ_SINGLE_ATTEMPT || CapKind == (int)Constants.ACQ_MULTIPLE_ATTEMPT)
                             {
 
                                 ChCount = 1;
@@ -941,7 +944,7 @@ namespace LanmeVio
                                 //iso capture
                                 next = true;
                             }
-                            else if (CapKind == 3 && (bb2 > 0 && cc2 > 0 && cc3 < img_w && cc4 < img_h))
+                            else if (CapKind == (int)Constants.TICKET && (bb2 > 0 && cc2 > 0 && cc3 < img_w && cc4 < img_h))
                             {
                                 ChCount = 1;
                                 if (pcontrol) StopPreview();
@@ -950,7 +953,7 @@ namespace LanmeVio
                                 next = true;
                                 captureCompletedImage(this, new IrisEventArg(bb, orb, CapKind));
                             }
-                            else if (CapKind == 7 && (bb2 > 0 && cc2 > 0 && cc3 < img_w && cc4 < img_h))
+                            else if (CapKind == (int)Constants.ISOTYPE && (bb2 > 0 && cc2 > 0 && cc3 < img_w && cc4 < img_h))
                             {
                                 ChCount = 1;
                                 Bitmap orb = getK7Image(img1, bb[0], bb[1], bb[3], bb[0], bb[1], bb[2]);
