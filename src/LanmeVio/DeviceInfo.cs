@@ -20,10 +20,10 @@ namespace LanmeVio
         string vidpid2 = "vid_1871&pid_0d01&mi_00";
 
         private string str;
-        private string str1;
-        private string str2;
-        private string str3;
-        private string str4;
+        private string name;
+        private string resolution;
+        private string height;
+        private string width;
 
 
         ComboBox comboBox1 = new ComboBox();   
@@ -62,10 +62,10 @@ namespace LanmeVio
             try
             {
 
-                // While isDeviceConnected returns false, str1 stays null and this returns null.
+                // While isDeviceConnected returns false, name stays null and this returns null.
                 if (isDeviceConnected())
                 {
-                    str1= "brameRix Iris Scanner (Model: EPI-1000)";
+                    name= "brameRix Iris Scanner (Model: EPI-1000)";
                 }
             }
 
@@ -74,7 +74,7 @@ namespace LanmeVio
                  // The exception is created and not thrown, so the method returns normally.
                  new PelderioException("D100 ", " brameRix Iris Scanner not found.");
             }
-            return str1;
+            return name;
         }
 
         public string Resolution()
@@ -84,7 +84,7 @@ namespace LanmeVio
                 if (isDeviceConnected())
                 {
                     // Matches the 640 and 480 returned by getWidth and getHeight.
-                    str2 = "640 X 480";
+                    resolution = "640 X 480";
                 }
             }
 
@@ -92,7 +92,7 @@ namespace LanmeVio
             {
                 new PelderioException("D100 ", " brameRix Iris Scanner not found.");
             }
-            return str2;
+            return resolution;
         }
 
         public string getHeight()
@@ -101,14 +101,14 @@ namespace LanmeVio
             {
                 if (isDeviceConnected())
                 {
-                    str3 = "480";
+                    height = "480";
                 }
             }
             catch (PelderioException)
             {
                 new PelderioException("D100 ", " brameRix Iris Scanner not found.");
             }
-            return str3;
+            return height;
         }
         public string getWidth()
         {
@@ -116,14 +116,14 @@ namespace LanmeVio
             {
                 if (isDeviceConnected())
                 {
-                    str4 = "640";
+                    width = "640";
                 }
             }
             catch (PelderioException)
             {
                 new PelderioException("D100 ", " brameRix Iris Scanner not found.");
             }
-            return str4;
+            return width;
         }
     }
 }

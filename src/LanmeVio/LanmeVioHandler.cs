@@ -30,33 +30,33 @@ namespace LanmeVio
         private string DeviceMake = "Pelderio Identification Solutions Pvt. Ltd.";
         private string DeviceModel = "EPI-1000";
         private string DeviceSerialNo = "N/A";
-        private int DeviceType = (int)1;
+        private int DeviceType = 1;
         private int DeviceId;
         private int VendorId;
-        Pelderio obj;
+        Pelderio pelderio;
         private int captureTimeOut;
         private int quality;
         private Boolean isInit = false;
         int start;
         DateTime stop;
-        DateTime startDD;
+        DateTime captureStart;
         private String BioType;
 
         /// <summary>
-        /// Parent is not used. If construction fails, obj stays null and every later call logs an
-        /// exception instead of reaching the device.
+        /// Parent is not used. If construction fails, pelderio stays null and every later call logs
+        /// an exception instead of reaching the device.
         /// </summary>
         public LanmeVioHandler(object Parent)
         {
             try
             {
                 Pelderio.AddEnvironmentPaths();
-                obj = new Pelderio();
+                pelderio = new Pelderio();
                 // The three subscriptions feed preview frames, the raw image and the ISO template;
                 // the image must arrive before the ISO event for the final callback to carry it.
-                obj.FrameRecieve += new OnFrameRecieve(this.FinalVideo_NewFrame);
-                obj.captureCompletedImage += new OnCaptureCompletedImage(this.CaptureCompletedImage);
-                obj.CaptureCompletedIso += new OnCaptureCompletedISO(this.CaptureCompletedIso);
+                pelderio.FrameRecieve += new OnFrameRecieve(this.FinalVideo_NewFrame);
+                pelderio.captureCompletedImage += new OnCaptureCompletedImage(this.CaptureCompletedImage);
+                pelderio.CaptureCompletedIso += new OnCaptureCompletedISO(this.CaptureCompletedIso);
             }
             catch (Exception ex)
             {
@@ -79,10 +79,10 @@ namespace LanmeVio
                     // The timeout window starts here, before the first frame can arrive; with
                     // captureTimeOut 5000 and start at 10:00:00.000, frames after 10:00:05.000
                     // report a timeout.
-                    startDD = DateTime.Now;
-                    stop = startDD.AddMilliseconds(captureTimeOut);
-                    obj.StartPreview();
-                    obj.StartAutoCapture((int)Constants.ISOTYPE, (int)Constants.NOT_KNOWN, true);
+                    captureStart = DateTime.Now;
+                    stop = captureStart.AddMilliseconds(captureTimeOut);
+                    pelderio.StartPreview();
+                    pelderio.StartAutoCapture((int)Constants.ISOTYPE, (int)Constants.NOT_KNOWN, true);
                 }
             }
             catch(Exception ex)
@@ -97,7 +97,7 @@ namespace LanmeVio
             try
             {
                 // Returns 1003 when connected, -1 when not, and 0 when the check throws.
-                if (obj.isDeviceConnected())
+                if (pelderio.isDeviceConnected())
                 {
                     codeVal = 1003;
                 }
@@ -114,9 +114,9 @@ namespace LanmeVio
             int codeVal = -1;
             try
             {
-                if (obj.isDeviceConnected())
+                if (pelderio.isDeviceConnected())
                 {
-                    string vid = obj.getVid();
+                    string vid = pelderio.getVid();
                     // Parse throws on non-numeric text, which is caught and leaves -1.
                     codeVal = Int32.Parse(vid);
                 }
@@ -131,7 +131,7 @@ namespace LanmeVio
         {
             try
             {
-                if (obj.isDeviceConnected())
+                if (pelderio.isDeviceConnected())
                 {
                     return DeviceMake;
                 }
@@ -146,7 +146,7 @@ namespace LanmeVio
         {
             try
             {
-                if (obj.isDeviceConnected())
+                if (pelderio.isDeviceConnected())
                 {
                     return DeviceModel;
                 }
@@ -161,7 +161,7 @@ namespace LanmeVio
         {
             try
             {
-                if (obj.isDeviceConnected())
+                if (pelderio.isDeviceConnected())
                 {
                     return DeviceSerialNo;
                 }
@@ -176,7 +176,7 @@ namespace LanmeVio
         {
             try
             {
-                if (obj.isDeviceConnected())
+                if (pelderio.isDeviceConnected())
                 {
                     return DeviceType;
                 }
@@ -195,9 +195,9 @@ namespace LanmeVio
             int codeVal = -1;
             try
             {
-                if (obj.isDeviceConnected())
+                if (pelderio.isDeviceConnected())
                 {
-                    if (obj.InitializeDevice())
+                    if (pelderio.InitializeDevice())
                     {
                         codeVal = 0;
                         isInit = true;
@@ -223,9 +223,9 @@ namespace LanmeVio
         {
             try
             {
-                if (obj.isDeviceConnected())
+                if (pelderio.isDeviceConnected())
                 {
-                    obj.finalizeDevice();
+                    pelderio.finalizeDevice();
                     isInit = false;
                 }
             }
@@ -243,33 +243,33 @@ namespace LanmeVio
             DateTime t2 = DateTime.Now; 
             
             // If captureTimeOut is 0 or never set, the first frame already exceeds it.
-            if ((t2 - startDD).TotalMilliseconds > captureTimeOut)
+            if ((t2 - captureStart).TotalMilliseconds > captureTimeOut)
             {
                 Console.WriteLine("Capture Time Out");
                 // Capture is stopped before the last frame is sent so that no further frames
                 // follow the timeout report.
-                obj.StopAutoCapture();
-                obj.StopPreview();
+                pelderio.StopAutoCapture();
+                pelderio.StopPreview();
 
                 // The frame is cloned because the source bitmap belongs to the device event.
                 Bitmap tempframe = (Bitmap)eventArgs.Frame.Clone();
-                Bitmap resizeImage1 = ResizeBitmap(tempframe, 160, 120);
-                Byte[] imgData = BitmapToByteArray(resizeImage1);
+                Bitmap resizedImage = ResizeBitmap(tempframe, 160, 120);
+                Byte[] imgData = BitmapToByteArray(resizedImage);
 
-                CallHandler(imgData, resizeImage1.Height, resizeImage1.Width, (int)PelderioUtil.CaptTimeOut,
-                    PelderioUtil.getErrorString((int)PelderioUtil.CaptTimeOut), false, null, 0, 0);
+                CallHandler(imgData, resizedImage.Height, resizedImage.Width, PelderioUtil.CaptTimeOut,
+                    PelderioUtil.getErrorString(PelderioUtil.CaptTimeOut), false, null, 0, 0);
                 tempframe.Dispose();
-                resizeImage1.Dispose();
+                resizedImage.Dispose();
             }
             else
             {
                 Bitmap tempframe = (Bitmap)eventArgs.Frame.Clone();
-                Bitmap resizeImage1 = ResizeBitmap(tempframe, 160, 120);
-                Byte[] imgData = BitmapToByteArray(resizeImage1);
+                Bitmap resizedImage = ResizeBitmap(tempframe, 160, 120);
+                Byte[] imgData = BitmapToByteArray(resizedImage);
 
-                CallHandler(imgData, resizeImage1.Height, resizeImage1.Width, (int)0, "", false, null, 0, 0);
+                CallHandler(imgData, resizedImage.Height, resizedImage.Width, 0, "", false, null, 0, 0);
                 tempframe.Dispose();
-                resizeImage1.Dispose();
+                resizedImage.Dispose();
             }
         }
 
@@ -291,14 +291,14 @@ namespace LanmeVio
             try
             {
                 int nfiq = rawQuality;
-                obj.StopAutoCapture();
-                obj.StopPreview();
+                pelderio.StopAutoCapture();
+                pelderio.StopPreview();
                 // Below the threshold quality the capture starts again, until the frame handler
                 // reports the timeout.
                 if (nfiq < quality)
                 {
-                    obj.StartPreview();
-                    obj.StartAutoCapture((int)Constants.ISOTYPE, (int)Constants.NOT_KNOWN, true);
+                    pelderio.StartPreview();
+                    pelderio.StartAutoCapture((int)Constants.ISOTYPE, (int)Constants.NOT_KNOWN, true);
                     return;
                 }
 
@@ -327,21 +327,15 @@ namespace LanmeVio
             BitmapData BmpData = image.LockBits(rect, ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
             int i = 0;
-            int nWidth = BmpData.Stride;
-            IntPtr ptScan0 = BmpData.Scan0;
-            byte* pt = (byte*)(void*)ptScan0;
+            byte* pt = (byte*)BmpData.Scan0;
             // Stride is padded to a multiple of 4; a width of 161 gives 483 data bytes, stride 484
             // and offset 1.
-            int nOffset = nWidth - Width * 3;
-            byte b, g, r;
+            int nOffset = BmpData.Stride - Width * 3;
 
             for (y = 0; y < Height; ++y)
             {
                 for (x = 0; x < Width; ++x)
                 {
-                    b = *pt; 
-                    g = pt[1];
-                    r = pt[2];
                     raw[i] = *pt;
                     i++;
                     pt += 3;
