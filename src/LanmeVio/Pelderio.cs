@@ -49,8 +49,8 @@ namespace LanmeVio
         #region ---inner variable----
         VideoCaptureDevice VideoCaptureSource;
         VideoSourcePlayer VideoSourcePlayer1 = new VideoSourcePlayer();
-        private string monistr;
-        private string Avid;
+        private string moniker;
+        private string vendorId;
         private string str;
         private int fact = 4;
         private int index = -1;
@@ -63,7 +63,7 @@ namespace LanmeVio
         private int limbusRadiusMin = 0;
         private int limbusRadiusMax = 0;
         private bool startcapture = false;
-        private bool preview1 = false;
+        private bool previewStarted = false;
         private bool Timeout = false;
         private bool cap = false;
         private Iriss irisobj = new Iriss();
@@ -72,7 +72,7 @@ namespace LanmeVio
 
         private int IrisPosition = -1;
         private int CapKind = -1;
-        private bool pcontrol = false;
+        private bool stopPreviewOnCapture = false;
         private static int ChCount = 0;
         private int minQuality = 0;
         private int maxQuality = 0;
@@ -80,7 +80,7 @@ namespace LanmeVio
         private bool next = true;
         private bool nextth = false;
         DateTime stop;
-        DateTime startDD;
+        DateTime captureStart;
         private bool isAutocaptureStart = false;
         private Thread captureThread;
         private readonly object captureLock = new object();
@@ -200,13 +200,13 @@ namespace LanmeVio
                         startcapture = true;
                         IrisPosition = position;
                         CapKind = kind;
-                        pcontrol = StopPreview;
+                        stopPreviewOnCapture = StopPreview;
                         result = true;
                         // The timeout window starts again with the capture.
                         if (captureTimeOut > 0)
                         {
-                            startDD = System.DateTime.Now;
-                            stop = startDD.AddMilliseconds((double)captureTimeOut);
+                            captureStart = System.DateTime.Now;
+                            stop = captureStart.AddMilliseconds((double)captureTimeOut);
                         }
                         // Only the first start after initialization or a stop spawns pCheck; an
                         // older worker then leaves its loop, and the new one waits for it to end.
@@ -244,13 +244,13 @@ namespace LanmeVio
                         startcapture = true;
                         IrisPosition = position;
                         CapKind = kind;
-                        pcontrol = StopPreview;
+                        stopPreviewOnCapture = StopPreview;
                         result = true;
                         captureTimeOut = CaptureTime;
                         if (captureTimeOut > 0)
                         {
-                            startDD = System.DateTime.Now;
-                            stop = startDD.AddMilliseconds((double)captureTimeOut);
+                            captureStart = System.DateTime.Now;
+                            stop = captureStart.AddMilliseconds((double)captureTimeOut);
                         }
                         if (!isAutocaptureStart)
                         {
@@ -280,8 +280,8 @@ namespace LanmeVio
                 {
                     if (captureTimeOut > 0)
                     {
-                        startDD = System.DateTime.Now;
-                        stop = startDD.AddMilliseconds((double)captureTimeOut);
+                        captureStart = System.DateTime.Now;
+                        stop = captureStart.AddMilliseconds((double)captureTimeOut);
                     }
                 }
                 return true;
@@ -347,8 +347,8 @@ namespace LanmeVio
                         {
                             if ((str2 == "3399") | (str2 == "3366") | (str2 == "3266") | (str2 == "3299") | (str2 == "0d01"))
                             {
-                                monistr = device.MonikerString;
-                                Avid = strrr;
+                                moniker = device.MonikerString;
+                                vendorId = strrr;
                                 return true;
                             }
                         }
@@ -376,7 +376,7 @@ namespace LanmeVio
                 {
                     if (isDeviceConnected())
                     {
-                        VideoCaptureSource = new VideoCaptureDevice(monistr);
+                        VideoCaptureSource = new VideoCaptureDevice(moniker);
                         VideoSourcePlayer1.VideoSource = VideoCaptureSource;
                         VideoSourcePlayer1.Start();
                         VideoCaptureSource.NewFrame += new NewFrameEventHandler(newframe);
@@ -414,7 +414,7 @@ namespace LanmeVio
             if (preview)
             {
                 DateTime curD = System.DateTime.Now;
-                if ((curD - startDD).TotalMilliseconds > captureTimeOut && captureTimeOut > 0)
+                if ((curD - captureStart).TotalMilliseconds > captureTimeOut && captureTimeOut > 0)
                 {
                     Timeout = true;
                 }
@@ -599,7 +599,7 @@ namespace LanmeVio
                     if (Timeout)
                     {
                         framecount = 0;
-                        if (pcontrol) StopPreview();
+                        if (stopPreviewOnCapture) StopPreview();
                         StopAutoCapture();
                         CaptureTimeout(this);
 
@@ -683,7 +683,7 @@ namespace LanmeVio
                                         {
 
                                             framecount = 0;
-                                            if (pcontrol) StopPreview();
+                                            if (stopPreviewOnCapture) StopPreview();
                                             StopAutoCapture();
                                             //Single frame capture
                                             Bitmap tbmp = img1;
@@ -772,7 +772,7 @@ namespace LanmeVio
                                         {
                                             framecount = 0;
                                             ChCount = 1;
-                                            if (pcontrol) StopPreview();
+                                            if (stopPreviewOnCapture) StopPreview();
                                             StopAutoCapture();
                                             Bitmap tbmp = getK3Image(img, r5, r6, r4, r1, r2, r3);	//K3
                                             pbmp = null;
@@ -786,7 +786,7 @@ namespace LanmeVio
                                         {
                                             framecount = 0;
                                             ChCount = 1;
-                                            if (pcontrol) StopPreview();
+                                            if (stopPreviewOnCapture) StopPreview();
                                             StopAutoCapture();
                                             Bitmap tbmp = img;
                                             Bitmap orb = getK7Image(img, r5, r6, r4, r1, r2, r3);
@@ -936,7 +936,7 @@ namespace LanmeVio
                             {
 
                                 ChCount = 1;
-                                if (pcontrol) StopPreview();
+                                if (stopPreviewOnCapture) StopPreview();
                                 StopAutoCapture();
                                 //Single frame capture
                                 next = true;
@@ -947,7 +947,7 @@ namespace LanmeVio
                             else if (CapKind == (int)Constants.TICKET && (bb2 > 0 && cc2 > 0 && cc3 < img_w && cc4 < img_h))
                             {
                                 ChCount = 1;
-                                if (pcontrol) StopPreview();
+                                if (stopPreviewOnCapture) StopPreview();
                                 StopAutoCapture();
                                 Bitmap orb = getK3Image(img1, bb[4], bb[5], bb[3], bb[1], bb[2], bb[0]);    //K3
                                 next = true;
@@ -992,7 +992,7 @@ namespace LanmeVio
                                         byte[] iso_byte = toIIR_2011(iImg, 0, 0, 0, 0, 0, 0, orb.Height, orb.Width, 8, IrisPosition, 7);
                                         if (iso_byte != null)
                                         {
-                                            if (pcontrol) StopPreview();
+                                            if (stopPreviewOnCapture) StopPreview();
                                             StopAutoCapture();
                                             next = true;
                                             captureCompletedImage(this, new IrisEventArg(bb, orb, CapKind));
@@ -1038,11 +1038,11 @@ namespace LanmeVio
             {
                 if (init && (!preview))
                 {
-                    if (!preview1)
+                    if (!previewStarted)
                     {
                         preview = true;
                         r = true;
-                        preview1 = true;
+                        previewStarted = true;
                     }
                     else
                     {
@@ -1051,8 +1051,8 @@ namespace LanmeVio
                     }
                     if (captureTimeOut > 0)
                     {
-                        startDD = System.DateTime.Now;
-                        stop = startDD.AddMilliseconds((double)captureTimeOut);
+                        captureStart = System.DateTime.Now;
+                        stop = captureStart.AddMilliseconds((double)captureTimeOut);
                     }
                     else
                     {
@@ -1089,7 +1089,7 @@ namespace LanmeVio
                 {
                     preview = false;
                     r = true;
-                    preview1 = true;
+                    previewStarted = true;
                     startcapture = false;
                 }
                 else
@@ -1097,7 +1097,7 @@ namespace LanmeVio
                     r = true;
                     preview = false;
                     r = true;
-                    preview1 = true;
+                    previewStarted = true;
                     startcapture = false;
                 }
                 isAutocaptureStart = false;
@@ -1122,11 +1122,11 @@ namespace LanmeVio
             {
                 try
                 {
-                    if (preview1)
+                    if (previewStarted)
                     {
                         StopPreview();
                         StopAutoCapture();
-                        if (monistr != null)
+                        if (moniker != null)
                         {
                             if (VideoSourcePlayer1.VideoSource != null)
                             {
@@ -1158,7 +1158,7 @@ namespace LanmeVio
                         }
                         init = false;
                         preview = false;
-                        preview1 = false;
+                        previewStarted = false;
                     }
                     else
                     {
@@ -1166,8 +1166,8 @@ namespace LanmeVio
                         StopAutoCapture();
                         init = false;
                         preview = false;
-                        preview1 = false;
-                        if (monistr != null)
+                        previewStarted = false;
+                        if (moniker != null)
                         {
 
                             if (VideoSourcePlayer1.VideoSource != null)
@@ -1560,7 +1560,7 @@ namespace LanmeVio
         /// </summary>
         public string getVid()
         {
-            return Avid;
+            return vendorId;
         }
 
         /// <summary>

@@ -18,8 +18,8 @@ namespace LanmeVio.Api
         #region Variables
         private  VideoCaptureDevice VideoCaptureSource;
         private VideoSourcePlayer VideoSourcePlayer1 = new VideoSourcePlayer();
-        private String monistr;
-        private String Avid;
+        private String moniker;
+        private String vendorId;
         private String str;
         private Double sharpness;
         private Bitmap kbitmap;
@@ -34,9 +34,9 @@ namespace LanmeVio.Api
         private static int captureTimeOut = -1;
         private static int ChCount = 0;
         private DateTime stop;
-        private DateTime startDD;
+        private DateTime captureStart;
         private Boolean startcapture = false;
-        private Boolean preview1 = false;
+        private Boolean previewStarted = false;
         private Boolean cap = false;
 
 
@@ -49,7 +49,7 @@ namespace LanmeVio.Api
         private int CapKind = -1;
 
         private Bitmap pbmp;
-        private Boolean pcontrol = false;
+        private Boolean stopPreviewOnCapture = false;
 
         string tempPath;
 
@@ -376,7 +376,7 @@ namespace LanmeVio.Api
                             startcapture = true;
                             IrisPosition = position;
                             CapKind = kind;
-                            pcontrol = StopPreview;
+                            stopPreviewOnCapture = StopPreview;
                             isValue = true;
                             // Only one worker thread is started; a later call while it runs just
                             // re-arms the capture parameters. A worker from before a stop leaves
@@ -422,12 +422,12 @@ namespace LanmeVio.Api
                             startcapture = true;
                             IrisPosition = position;
                             CapKind = kind;
-                            pcontrol = StopPreview;
+                            stopPreviewOnCapture = StopPreview;
                             isValue = true;
                             if (captureTimeOut > 0)
                             {
-                                startDD= DateTime.Now;
-                                stop = startDD.AddMilliseconds(captureTimeOut);
+                                captureStart= DateTime.Now;
+                                stop = captureStart.AddMilliseconds(captureTimeOut);
                             }
 
                             if (!isAutocaptureStart)
@@ -461,8 +461,8 @@ namespace LanmeVio.Api
                 {
                     if (captureTimeOut > 0)
                     {
-                        startDD = DateTime.Now;
-                        stop = startDD.AddMilliseconds(captureTimeOut);
+                        captureStart = DateTime.Now;
+                        stop = captureStart.AddMilliseconds(captureTimeOut);
                     }
 
                 }
@@ -555,10 +555,10 @@ namespace LanmeVio.Api
             {
 
                 DateTime now = DateTime.Now;
-                // The timeout counts from startDD, set when preview starts or the timeout is set,
-                // so preview ends captureTimeOut after it; with captureTimeOut <= 0 it never times
-                // out.
-                if ((now - startDD).TotalMilliseconds > captureTimeOut && captureTimeOut > 0)
+                // The timeout counts from captureStart, set when preview starts or the timeout is
+                // set, so preview ends captureTimeOut after it; with captureTimeOut <= 0 it never
+                // times out.
+                if ((now - captureStart).TotalMilliseconds > captureTimeOut && captureTimeOut > 0)
                 {
                     StopPreview();
                     StopAutoCapture();
@@ -757,7 +757,7 @@ namespace LanmeVio.Api
                                         if (CapKind == (int)Constants.ACQ_SINGLE_ATTEMPT || CapKind == (int)Constants.ACQ_MULTIPLE_ATTEMPT)
                                         {
 
-                                            if (pcontrol)
+                                            if (stopPreviewOnCapture)
                                                 StopPreview();
 
                                             StopAutoCapture();
@@ -785,7 +785,7 @@ namespace LanmeVio.Api
                                         else if (CapKind == (int)Constants.TICKET&& (pxcenx>0 && pxceny>0 && pxcenw<wid && pxcenh<heig))
                                     {
                                         ChCount = 1;
-                                        if (pcontrol)
+                                        if (stopPreviewOnCapture)
                                             StopPreview();
 
                                         StopAutoCapture();
@@ -812,7 +812,7 @@ namespace LanmeVio.Api
                                         else if (CapKind == (int)Constants.ISOTYPE&& (pxcenx > 0 && pxceny > 0 && pxcenw < wid && pxcenh < heig))
                                         {
                                             ChCount = 1;
-                                            if (pcontrol)
+                                            if (stopPreviewOnCapture)
                                                 StopPreview();
                                             StopAutoCapture();
                                             Bitmap orig = OriginalBMP;
@@ -1038,7 +1038,7 @@ namespace LanmeVio.Api
                                     CapKind == (int)Constants.ACQ_MULTIPLE_ATTEMPT)
                                 {
                                     ChCount = 1;
-                                    if (pcontrol)
+                                    if (stopPreviewOnCapture)
                                         StopPreview();
 
                                     StopAutoCapture();
@@ -1052,7 +1052,7 @@ namespace LanmeVio.Api
                                 else if (CapKind == (int)Constants.TICKET && (pxcenx > 0 && pxceny > 0 && pxcenw < wid && pxcenh < heig))
                                 {
                                     ChCount = 1;
-                                    if (pcontrol)
+                                    if (stopPreviewOnCapture)
                                         StopPreview();
 
                                     StopAutoCapture();
@@ -1118,7 +1118,7 @@ namespace LanmeVio.Api
 
                                             if (resdata != null)
                                             {
-                                                if (pcontrol)
+                                                if (stopPreviewOnCapture)
                                                     StopPreview();
 
                                                 StopAutoCapture();
@@ -1184,9 +1184,9 @@ namespace LanmeVio.Api
                 {
                     if (!preview)
                     {
-                        // preview1 records that the callback was registered once; later starts
-                        // only start the native stream again, which StopPreview stopped.
-                        if (!preview1)
+                        // previewStarted records that the callback was registered once; later
+                        // starts only start the native stream again, which StopPreview stopped.
+                        if (!previewStarted)
                         {
                             setCallback(oncall); 
                             int ret = BISL_Start_Preview(device_handler);
@@ -1194,7 +1194,7 @@ namespace LanmeVio.Api
                             {
                                 preview = true;
                                 isValue = true;
-                                preview1 = true;
+                                previewStarted = true;
                             }
                         }
                         else if (BISL_Start_Preview(device_handler) == 0)
@@ -1204,8 +1204,8 @@ namespace LanmeVio.Api
                         }
                         if (captureTimeOut > 0)
                         {
-                            startDD = DateTime.Now;
-                            stop = startDD.AddMilliseconds(captureTimeOut);
+                            captureStart = DateTime.Now;
+                            stop = captureStart.AddMilliseconds(captureTimeOut);
                         }
                         else
                             captureTimeOut = -1;
@@ -1252,7 +1252,7 @@ namespace LanmeVio.Api
                     int value = BISL_Stop_Preview(device_handler);
                     preview = false;
                     isValue = true;
-                    preview1 = true;
+                    previewStarted = true;
                     startcapture = false;
                 }
                 else
@@ -1261,7 +1261,7 @@ namespace LanmeVio.Api
                     isValue = true;
                     preview = false;
                     isValue = true;
-                    preview1 = true;
+                    previewStarted = true;
                     startcapture = false;
 
                 }
@@ -1290,7 +1290,7 @@ namespace LanmeVio.Api
                     int value = BISL_Deinitialize_Device(device_handler);
                     init = false;
                     preview = false;
-                    preview1 = false;
+                    previewStarted = false;
                     startcapture = false;
                     isValue = true;
 
@@ -1719,7 +1719,7 @@ namespace LanmeVio.Api
         #endregion
         public String getVid()
         {
-            return Avid;
+            return vendorId;
         }
         
 
