@@ -334,21 +334,21 @@ namespace LanmeVio
                         // Reads the field between "vid_" and the next "&", then the field after
                         // "pid_" up to the following "&". For "...vid_abcd&pid_1234&..." this
                         // gives "abcd" and "1234".
-                        int num3 = str.IndexOf("vid_");
-                        int index = str.IndexOf("&");
-                        string strrr = str.Substring(num3 + 4, (index - num3) - 4);
-                        str = str.Substring(index + 1);
-                        num3 = str.IndexOf("pid_");
-                        index = str.IndexOf("&");
-                        string str2 = str.Substring(num3 + 4, (index - num3) - 4);
+                        int start = str.IndexOf("vid_");
+                        int end = str.IndexOf("&");
+                        string vid = str.Substring(start + 4, (end - start) - 4);
+                        str = str.Substring(end + 1);
+                        start = str.IndexOf("pid_");
+                        end = str.IndexOf("&");
+                        string pid = str.Substring(start + 4, (end - start) - 4);
                         // Comparisons are case sensitive. A moniker without these markers throws
                         // inside the try, and that device is skipped.
-                        if ((strrr == "1871" | strrr == "18ec" | strrr == "2863"))
+                        if ((vid == "1871" | vid == "18ec" | vid == "2863"))
                         {
-                            if ((str2 == "3399") | (str2 == "3366") | (str2 == "3266") | (str2 == "3299") | (str2 == "0d01"))
+                            if ((pid == "3399") | (pid == "3366") | (pid == "3266") | (pid == "3299") | (pid == "0d01"))
                             {
                                 moniker = device.MonikerString;
-                                vendorId = strrr;
+                                vendorId = vid;
                                 return true;
                             }
                         }
@@ -413,8 +413,8 @@ namespace LanmeVio
         {
             if (preview)
             {
-                DateTime curD = System.DateTime.Now;
-                if ((curD - captureStart).TotalMilliseconds > captureTimeOut && captureTimeOut > 0)
+                DateTime now = System.DateTime.Now;
+                if ((now - captureStart).TotalMilliseconds > captureTimeOut && captureTimeOut > 0)
                 {
                     Timeout = true;
                 }
@@ -429,18 +429,18 @@ namespace LanmeVio
                             // frames, because it counts 2..10 and then wraps to 0.
                             if (ChCount == 0)
                             {
-                                Bitmap img = (Bitmap)eventArgs.Frame.Clone();
-                                Bitmap img1 = irisobj.Grayscale(img);
+                                Bitmap frame = (Bitmap)eventArgs.Frame.Clone();
+                                Bitmap grey = irisobj.Grayscale(frame);
                                 if (ChCount == 0)
                                 {
-                                    if (img != null)
-                                        if (img1 != null)
+                                    if (frame != null)
+                                        if (grey != null)
                                         {
-                                            int[] qq = { 0, 0, 0, 0, 0, 0, 0 };
+                                            int[] result = { 0, 0, 0, 0, 0, 0, 0 };
                                             // Preview frames carry an all-zero result array
                                             // because no detection has run on them. This handler
                                             // runs on the camera thread, not the UI thread.
-                                            FrameRecieve?.Invoke(this, new NewFrameEventArgs(img1, 0, qq));
+                                            FrameRecieve?.Invoke(this, new NewFrameEventArgs(grey, 0, result));
                                         }
                                 }
                                
@@ -449,9 +449,9 @@ namespace LanmeVio
                                 // frames only go to the preview.
                                 if (startcapture && next)
                                 {
-                                    if (img != null)
+                                    if (frame != null)
                                        {
-                                       pbmp = (Bitmap)img1.Clone();
+                                       pbmp = (Bitmap)grey.Clone();
                                        if (pbmp != null)
                                            {
                                             next = false;
@@ -460,8 +460,8 @@ namespace LanmeVio
                                         next = false;
                                     }
                                 }
-                                img.Dispose();
-                                img1.Dispose();
+                                frame.Dispose();
+                                grey.Dispose();
                             }
                             else
                             {
@@ -476,34 +476,34 @@ namespace LanmeVio
         }
 
        /// <summary>
-       /// Runs detection on a bitmap of any size and returns bb in the same layout as pCheck.
+       /// Runs detection on a bitmap of any size and returns result in the same layout as pCheck.
        /// Returns null on any failure.
        /// </summary>
        public int[] fromfile1(Bitmap bmp)
         {
-            int[] qq = { 0, 0, 0, 0, 0, 0, 0 };
-            int[] qq1 = { 0, 0, 0, 0, 0, 0, 0 };
+            int[] result = { 0, 0, 0, 0, 0, 0, 0 };
+            int[] circles = { 0, 0, 0, 0, 0, 0, 0 };
             try
             {
                  byte[] data = BitmapToByteArray(bmp);
-                 IntPtr xq = CirIris(data, bmp.Width, bmp.Height);
-                 Marshal.Copy(xq, qq1, 0, 7);
+                 IntPtr found = CirIris(data, bmp.Width, bmp.Height);
+                 Marshal.Copy(found, circles, 0, 7);
                  
-                 int r1 = qq1[0];
-                 int r2 = qq1[1];
-                 int r3 = qq1[2];
-                 int r4 = qq1[3];
-                 int r5 = qq1[0];
-                 int r6 = qq1[1];
-                 int r7 = qq1[4];
-                 qq[0] = r3;
-                 qq[1] = r1;
-                 qq[2] = r2;
-                 qq[3] = r4;
-                 qq[4] = r5;
-                 qq[5] = r6;
-                 qq[6] = r7;
-                 return qq;
+                 int pupilX = circles[0];
+                 int pupilY = circles[1];
+                 int pupilRadius = circles[2];
+                 int irisRadius = circles[3];
+                 int irisX = circles[0];
+                 int irisY = circles[1];
+                 int score = circles[4];
+                 result[0] = pupilRadius;
+                 result[1] = pupilX;
+                 result[2] = pupilY;
+                 result[3] = irisRadius;
+                 result[4] = irisX;
+                 result[5] = irisY;
+                 result[6] = score;
+                 return result;
             }
             catch (Exception ee)
             {
@@ -521,16 +521,8 @@ namespace LanmeVio
        {
            try
            {
-               int radius = pr;
-               int x0 = px;
-               int y0 = py;
-               int sradius = ir;
-
-               int opx = px;
-               int opy = py;
-               Bitmap xq = getK7Image(bmp, opx, opy, sradius, x0, y0, radius);
-                 
-                 return xq;
+               Bitmap k7Image = getK7Image(bmp, px, py, ir, px, py, pr);
+               return k7Image;
                  
             }
             catch (Exception ee)
@@ -545,31 +537,22 @@ namespace LanmeVio
         /// </summary>
         public Bitmap fromfile(Bitmap bmp)
         {
-            int[] qq = { 0, 0, 0, 0, 0, 0, 0 };
-            int[] qq1 = { 0, 0, 0, 0, 0, 0, 0 };
+            int[] circles = { 0, 0, 0, 0, 0, 0, 0 };
             try
             {
                 byte[] data = BitmapToByteArray(bmp);
-                IntPtr xq = CirIris(data, 640, 480);
-                Marshal.Copy(xq, qq1, 0, 7);
+                IntPtr found = CirIris(data, 640, 480);
+                Marshal.Copy(found, circles, 0, 7);
 
-                int r1 = qq1[0];
-                int r2 = qq1[1];
-                int r3 = qq1[2];
-                int r4 = qq1[3];
-                int r5 = qq1[0];
-                int r6 = qq1[1];
-                int r7 = qq1[4];
-                qq[0] = r3;
-                qq[1] = r1;
-                qq[2] = r2;
-                qq[3] = r4;
-                qq[4] = r5;
-                qq[5] = r6;
-                qq[6] = r7;
+                int pupilX = circles[0];
+                int pupilY = circles[1];
+                int pupilRadius = circles[2];
+                int irisRadius = circles[3];
+                int irisX = circles[0];
+                int irisY = circles[1];
                 
-                Bitmap xq1 = getK7Image(bmp, r5, r6, r4, r1, r2, r3);
-                return xq1;
+                Bitmap k7Image = getK7Image(bmp, irisX, irisY, irisRadius, pupilX, pupilY, pupilRadius);
+                return k7Image;
 
             }
             catch (Exception ee)
@@ -612,73 +595,68 @@ namespace LanmeVio
                             Bitmap img = pbmp;
                            
                             int img_w = img.Width, img_h = img.Height;
-                            int[] bb = { 0, 0, 0, 0, 0, 0, 0 ,0};
-                            int[] qq1 = { 0, 0, 0, 0, 0, 0, 0 };
+                            int[] result = { 0, 0, 0, 0, 0, 0, 0 ,0};
+                            int[] circles = { 0, 0, 0, 0, 0, 0, 0 };
                             if (startcapture )
                             {
                                 skipframe++;
-                                DateTime curD = System.DateTime.Now;
-                                Bitmap img1 = irisobj.Grayscale(img);
-                                byte[] data = BitmapToByteArray(img1);
+                                Bitmap grey = irisobj.Grayscale(img);
+                                byte[] data = BitmapToByteArray(grey);
                                 // The 640 x 480 size is fixed, so the frame must be exactly that
                                 // size. BitmapToByteArray yields Width*Height bytes and this
                                 // buffer must match it.
-                                IntPtr xq = CirIris(data, 640, 480);
-                                // CirIris returns at least seven ints. After the reorder below, bb
-                                // holds [pupil r, x, y, iris r, x, y, score], with both circles
-                                // sharing the one centre from indexes 0 and 1.
-                                Marshal.Copy(xq, qq1, 0, 7);
+                                IntPtr found = CirIris(data, 640, 480);
+                                // CirIris returns at least seven ints. After the reorder below,
+                                // result holds [pupil r, x, y, iris r, x, y, score], with both
+                                // circles sharing the one centre from indexes 0 and 1.
+                                Marshal.Copy(found, circles, 0, 7);
 
-                                int r1 = qq1[0];
-                                int r2 = qq1[1];
-                                int r3 = qq1[2];
-                                int r4 = qq1[3];
-                                int r5 = qq1[0];
-                                int r6 = qq1[1];
-                                int r7 = qq1[4];
-                                int r8 = qq1[5];
+                                int pupilX = circles[0];
+                                int pupilY = circles[1];
+                                int pupilRadius = circles[2];
+                                int irisRadius = circles[3];
+                                int irisX = circles[0];
+                                int irisY = circles[1];
+                                int score = circles[4];
+                                int focus = circles[5];
 
-                                bb[0] = r3;
-                                bb[1] = r1;
-                                bb[2] = r2;
-                                bb[3] = r4;
-                                bb[4] = r5;
-                                bb[5] = r6;
-                                bb[6] = r7;
+                                result[0] = pupilRadius;
+                                result[1] = pupilX;
+                                result[2] = pupilY;
+                                result[3] = irisRadius;
+                                result[4] = irisX;
+                                result[5] = irisY;
+                                result[6] = score;
 
                                 // The box around the iris is 0.6 r wider on each side and 0.2 r
-                                // taller. For r4 = 100 at (320, 240) it spans x 160..480 and y
-                                // 120..360, which fits in 640 x 480, so kinds 3 and 7 may proceed.
-                                int l_hotzonew1 = (int)(0.6 * r4);
-                                int l_hotzoneh1 = (int)(0.2 * r4);
-                                int l_hotzonew2 = r4 + r4 + l_hotzonew1 * 2;
-                                int l_hotzoneh2 = r4 + r4 + l_hotzoneh1 * 2;
-                                int bb2 = r1 - r4 - l_hotzonew1;
-                                int cc2 = r2 - r4 - l_hotzoneh1;
-                                int cc3 = r1 + r4 + l_hotzonew1;
-                                int cc4 = r2 + r4 + l_hotzoneh1;
-                                int over_bound = 480 - cc2;
+                                // taller. For irisRadius = 100 at (320, 240) it spans x 160..480
+                                // and y 120..360, which fits in 640 x 480, so kinds 3 and 7 may
+                                // proceed.
+                                int marginX = (int)(0.6 * irisRadius);
+                                int marginY = (int)(0.2 * irisRadius);
+                                int zoneLeft = pupilX - irisRadius - marginX;
+                                int zoneTop = pupilY - irisRadius - marginY;
+                                int zoneRight = pupilX + irisRadius + marginX;
+                                int zoneBottom = pupilY + irisRadius + marginY;
 
-                                // framecount counts frames whose score (bb[6]) is above 40 since
-                                // the last start or capture. The acceptance test below relaxes as
-                                // this count grows.
-                                if (bb[6] > 40) framecount++;
-                                if (cc4 < 480 && cc2 > 0)
+                                // framecount counts frames whose score (result[6]) is above 40
+                                // since the last start or capture. The acceptance test below
+                                // relaxes as this count grows.
+                                if (result[6] > 40) framecount++;
+                                if (zoneBottom < 480 && zoneTop > 0)
                                 {
                                     // A frame is accepted when its score is between 40 and 100 and
-                                    // r8 clears a bar that drops with framecount. The bar is 400
+                                    // focus clears a bar that drops with framecount. The bar is 400
                                     // at once, 250 after 5 frames when the score is above 50, 200
                                     // after 10 frames, and 100 after 20 frames.
-                                    if (bb[6] > 40 && bb[6] < 100 && ((r8 > 400) || (bb[6] > 50 && r8 > 250 && framecount > 5) || (r8 > 200 && framecount > 10) || (r8 > 100 && framecount > 20)))
+                                    if (result[6] > 40 && result[6] < 100 && ((focus > 400) || (result[6] > 50 && focus > 250 && framecount > 5) || (focus > 200 && framecount > 10) || (focus > 100 && framecount > 20)))
                                     {
                                         ChCount = 1;
 
-                                        DateTime curD1 = System.DateTime.Now;
-                                        int cpk = this.CapKind;
-                                        long msdd = Math.Abs(curD1.Millisecond - curD.Millisecond);
+                                        int kind = this.CapKind;
                                         // Kinds 1 and 2 deliver the whole grayscale frame at once,
-                                        // with BioQuality in bb[7]. They then also build and send
-                                        // the K7 record for the same frame.
+                                        // with BioQuality in result[7]. They then also build and
+                                        // send the K7 record for the same frame.
                                         if (CapKind == (int)Constants.ACQ_SINGLE_ATTEMPT || this.CapKind == (int)Constants.ACQ_MULTIPLE_ATTEMPT)
                                         {
 
@@ -686,35 +664,33 @@ namespace LanmeVio
                                             if (stopPreviewOnCapture) StopPreview();
                                             StopAutoCapture();
                                             //Single frame capture
-                                            Bitmap tbmp = img1;
                                             // The argument order matches the import (x0, y0,
                                             // radius, sradius): the centre, then the iris radius,
                                             // then the pupil radius.
-                                            double p = BioQuality(data, r1, r2, r4, r3);
-                                            bb[7] = (int)p;
+                                            double quality = BioQuality(data, pupilX, pupilY, irisRadius, pupilRadius);
+                                            result[7] = (int)quality;
                                             pbmp = null;
-                                            if (tbmp != null)
+                                            if (grey != null)
                                             {
                                                 ChCount = 1;
                                                 pbmp = null;
-                                                captureCompletedImage?.Invoke(this, new IrisEventArg(bb, tbmp, cpk));
+                                                captureCompletedImage?.Invoke(this, new IrisEventArg(result, grey, kind));
                                             }
-                                            tbmp = null;
                                             next = true;
                                             //iso capture
-                                            Bitmap orb = getK7Image(img, r5, r6, r4, r1, r2, r3);
+                                            Bitmap k7Image = getK7Image(img, irisX, irisY, irisRadius, pupilX, pupilY, pupilRadius);
 
-                                            if (orb != null)
+                                            if (k7Image != null)
                                             {
-                                                int[] ittt = BmpToArrayK7(orb);
-                                                int q2 = Marshal.SizeOf(ittt[0]) * ittt.Length;
+                                                int[] pixels = BmpToArrayK7(k7Image);
+                                                int size = Marshal.SizeOf(pixels[0]) * pixels.Length;
                                                 // The buffer holds one 4-byte ARGB int per pixel. It
                                                 // is released at the end of this block.
-                                                IntPtr xx1 = Marshal.AllocHGlobal(q2);
-                                                byte[] iImg = null;
+                                                IntPtr pixelBuffer = Marshal.AllocHGlobal(size);
+                                                byte[] j2k = null;
                                                 try
                                                 {
-                                                    Marshal.Copy(ittt, 0, xx1, ittt.Length);
+                                                    Marshal.Copy(pixels, 0, pixelBuffer, pixels.Length);
                                                 }
                                                 catch (Exception ep)
                                                 {
@@ -725,122 +701,116 @@ namespace LanmeVio
                                                 // raised by 10, starting at 100, and reads the file
                                                 // back. It stops once the file is at most 3510
                                                 // bytes.
-                                                int command = 100;
+                                                int compression = 100;
                                                 do
                                                 {
-                                                    string com = Convert.ToString(command);
-
                                                     // The encoder writes to the shared tempPath, and the
                                                     // result is read back from there. Every kind-1/2 and
                                                     // kind-7 capture uses the same file.
-                                                    int ix = ImageToJ2k(xx1, "a.bmp", tempPath, com, orb.Width, orb.Height, 24);
-                                                    iImg = File.ReadAllBytes(tempPath);
-                                                    command += 10;
-                                                } while (iImg.Length > 3510);
+                                                    ImageToJ2k(pixelBuffer, "a.bmp", tempPath, Convert.ToString(compression), k7Image.Width, k7Image.Height, 24);
+                                                    j2k = File.ReadAllBytes(tempPath);
+                                                    compression += 10;
+                                                } while (j2k.Length > 3510);
 
 
                                                 File.Delete(tempPath);
 
-                                                if (iImg.Length < 5490)
+                                                if (j2k.Length < 5490)
                                                 {
                                                     // The centre and radius fields are written as 0.
                                                     // IrisPosition becomes the subtype byte and 7 the
                                                     // kind byte.
-                                                    byte[] iso_byte = toIIR_2011(iImg, 0, 0, 0, 0, 0, 0, orb.Height, orb.Width, 8, IrisPosition, 7);
-                                                    if (iso_byte != null)
+                                                    byte[] isoRecord = toIIR_2011(j2k, 0, 0, 0, 0, 0, 0, k7Image.Height, k7Image.Width, 8, IrisPosition, 7);
+                                                    if (isoRecord != null)
                                                     {
                                                         ChCount = 1;
                                                         pbmp = null; 
-                                                        if (orb != null)
+                                                        if (k7Image != null)
                                                         {
-                                                            CaptureCompletedIso(this,iso_byte);
+                                                            CaptureCompletedIso(this,isoRecord);
                                                         }
                                                     }
                                                 }
                                                 pbmp = null;
                                                 data = null;
                                                 img = null;
-                                                iImg = null;
-                                                img1 = null;
-                                                ittt = null;
-                                                tbmp = null;
-                                                orb = null;
-                                                Marshal.FreeHGlobal(xx1);
+                                                j2k = null;
+                                                grey = null;
+                                                pixels = null;
+                                                k7Image = null;
+                                                Marshal.FreeHGlobal(pixelBuffer);
                                             }
                                         }
-                                        else if (CapKind == (int)Constants.TICKET && (bb2 > 0 && cc2 > 0 && cc3 < img_w && cc4 < img_h))
+                                        else if (CapKind == (int)Constants.TICKET && (zoneLeft > 0 && zoneTop > 0 && zoneRight < img_w && zoneBottom < img_h))
                                         {
                                             framecount = 0;
                                             ChCount = 1;
                                             if (stopPreviewOnCapture) StopPreview();
                                             StopAutoCapture();
-                                            Bitmap tbmp = getK3Image(img, r5, r6, r4, r1, r2, r3);	//K3
+                                            Bitmap k3Image = getK3Image(img, irisX, irisY, irisRadius, pupilX, pupilY, pupilRadius);	//K3
                                             pbmp = null;
-                                            if (tbmp != null )
-                                                captureCompletedImage(this, new IrisEventArg(bb, tbmp, cpk));
+                                            if (k3Image != null )
+                                                captureCompletedImage(this, new IrisEventArg(result, k3Image, kind));
                                             next = true;
-                                            tbmp = null;
+                                            k3Image = null;
                                         }
                                         
-                                        else if (CapKind == (int)Constants.ISOTYPE && (bb2 > 0 && cc2 > 0 && cc3 < img_w && cc4 < img_h))
+                                        else if (CapKind == (int)Constants.ISOTYPE && (zoneLeft > 0 && zoneTop > 0 && zoneRight < img_w && zoneBottom < img_h))
                                         {
                                             framecount = 0;
                                             ChCount = 1;
                                             if (stopPreviewOnCapture) StopPreview();
                                             StopAutoCapture();
-                                            Bitmap tbmp = img;
-                                            Bitmap orb = getK7Image(img, r5, r6, r4, r1, r2, r3);
+                                            Bitmap k7Image = getK7Image(img, irisX, irisY, irisRadius, pupilX, pupilY, pupilRadius);
 
-                                            if (orb != null)
+                                            if (k7Image != null)
                                             {
-                                                int[] ittt = BmpToArrayK7(orb);
-                                                int q2 = Marshal.SizeOf(ittt[0]) * ittt.Length;
-                                                IntPtr xx1 = Marshal.AllocHGlobal(q2);
-                                                byte[] iImg = null;
+                                                int[] pixels = BmpToArrayK7(k7Image);
+                                                int size = Marshal.SizeOf(pixels[0]) * pixels.Length;
+                                                IntPtr pixelBuffer = Marshal.AllocHGlobal(size);
+                                                byte[] j2k = null;
                                                 try
                                                 {
-                                                    Marshal.Copy(ittt, 0, xx1, ittt.Length);
+                                                    Marshal.Copy(pixels, 0, pixelBuffer, pixels.Length);
                                                 }
                                                 catch (Exception ep)
                                                 {
                                                     Console.WriteLine(ep.ToString());
                                                 }
 
-                                                int command = 180;
+                                                int compression = 180;
                                                 do
                                                 {
-                                                    string com = Convert.ToString(command);
-
-                                                    int ix = ImageToJ2k(xx1, "a.bmp", tempPath, com, orb.Width, orb.Height, 24);
-                                                    iImg = File.ReadAllBytes(tempPath);
-                                                    command += 10;
-                                                } while (iImg.Length > 2490);
+                                                    ImageToJ2k(pixelBuffer, "a.bmp", tempPath, Convert.ToString(compression), k7Image.Width, k7Image.Height, 24);
+                                                    j2k = File.ReadAllBytes(tempPath);
+                                                    compression += 10;
+                                                } while (j2k.Length > 2490);
 
 
                                                 File.Delete(tempPath);
 
-                                                if (iImg.Length <= 2490)
+                                                if (j2k.Length <= 2490)
                                                 {
-                                                    byte[] iso_byte = toIIR_2011(iImg, 0, 0, 0, 0, 0, 0, orb.Height, orb.Width, 8, IrisPosition, 7);
-                                                    if (iso_byte != null)
+                                                    byte[] isoRecord = toIIR_2011(j2k, 0, 0, 0, 0, 0, 0, k7Image.Height, k7Image.Width, 8, IrisPosition, 7);
+                                                    if (isoRecord != null)
                                                     {
                                                         ChCount = 1;
                                                         pbmp = null; 
-                                                        if (orb != null)
+                                                        if (k7Image != null)
                                                         {
                                                             // The image event gets a 400 x 300 copy of the K7
                                                             // image. The image event is raised before the ISO
                                                             // record event.
-                                                            Bitmap nwnw = new Bitmap(orb, new Size(400, 300));
-                                                            captureCompletedImage?.Invoke(this, new IrisEventArg(bb, nwnw, cpk));
-                                                            CaptureCompletedIso(this, iso_byte);
+                                                            Bitmap scaled = new Bitmap(k7Image, new Size(400, 300));
+                                                            captureCompletedImage?.Invoke(this, new IrisEventArg(result, scaled, kind));
+                                                            CaptureCompletedIso(this, isoRecord);
                                                         }
                                                     }
                                                 }
                                                 pbmp = null;
                                                 img = null;
                                                 next = true;
-                                                Marshal.FreeHGlobal(xx1);
+                                                Marshal.FreeHGlobal(pixelBuffer);
                                             }
 
                                         }
@@ -900,38 +870,29 @@ namespace LanmeVio
                kbitmap = grayscale(ref bmp);
               if (kbitmap != null)
                 {
-                    Bitmap img1 = kbitmap, img2 = kbitmap;
-                    Bitmap pic = ResizeBitmap(ref kbitmap, kbitmap.Width / fact, kbitmap.Height / fact);
-                    Bitmap ttxx = ResizeBitmap(ref kbitmap, kbitmap.Width / fact, kbitmap.Height / fact);
+                    Bitmap scaled = ResizeBitmap(ref kbitmap, kbitmap.Width / fact, kbitmap.Height / fact);
 
-                    int score = irisobj.getScore(ref ttxx);
+                    int score = irisobj.getScore(ref scaled);
 
 
 
 
-                    int img_w = img2.Width, img_h = img2.Height;
-                    int[] bb = { 0, 0, 0, 0, 0, 0, 0 };
+                    int img_w = kbitmap.Width, img_h = kbitmap.Height;
+                    int[] result = { 0, 0, 0, 0, 0, 0, 0 };
                     if (startcapture)
                     {
-                        DateTime curD = System.DateTime.Now;
-                        bb = irisobj.findIris(ref ttxx, score);
-                        Console.WriteLine("lr"+bb[3]);
+                        result = irisobj.findIris(ref scaled, score);
+                        Console.WriteLine("lr"+result[3]);
 
-                        int l_hotzonex = bb[4];
-                        int l_hotzoney = bb[5];
-                        int l_hotzonew = (int)(0.6 * bb[3]);
-                        int l_hotzoneh = (int)(0.2 * bb[3]);
-                        int l_hotzonew1 = bb[3] + bb[3] + l_hotzonew * 2;
-                        int l_hotzoneh1 = bb[3] + bb[3] + l_hotzoneh * 2;
-                        int bb2 = bb[4] - bb[3] - l_hotzonew;
-                        int cc2 = bb[5] - bb[3] - l_hotzoneh;
-                        int cc3 = bb[4] + bb[3] + l_hotzonew;
-                        int cc4 = bb[5] + bb[3] + l_hotzoneh;
+                        int marginX = (int)(0.6 * result[3]);
+                        int marginY = (int)(0.2 * result[3]);
+                        int zoneLeft = result[4] - result[3] - marginX;
+                        int zoneTop = result[5] - result[3] - marginY;
+                        int zoneRight = result[4] + result[3] + marginX;
+                        int zoneBottom = result[5] + result[3] + marginY;
 
-                        if (bb[0] >= pupilRadiusMin && bb[0] <= pupilRadiusMax && bb[3] >= limbusRadiusMin && bb[3] <= limbusRadiusMax)
+                        if (result[0] >= pupilRadiusMin && result[0] <= pupilRadiusMax && result[3] >= limbusRadiusMin && result[3] <= limbusRadiusMax)
                         {
-                            DateTime curD1 = System.DateTime.Now;
-                            long msdd = Math.Abs(curD1.Millisecond - curD.Millisecond);
                             if (CapKind == (int)Constants.ACQ_SINGLE_ATTEMPT || CapKind == (int)Constants.ACQ_MULTIPLE_ATTEMPT)
                             {
 
@@ -940,63 +901,61 @@ namespace LanmeVio
                                 StopAutoCapture();
                                 //Single frame capture
                                 next = true;
-                                captureCompletedImage(this, new IrisEventArg(bb, img2, CapKind));
+                                captureCompletedImage(this, new IrisEventArg(result, kbitmap, CapKind));
                                 //iso capture
                                 next = true;
                             }
-                            else if (CapKind == (int)Constants.TICKET && (bb2 > 0 && cc2 > 0 && cc3 < img_w && cc4 < img_h))
+                            else if (CapKind == (int)Constants.TICKET && (zoneLeft > 0 && zoneTop > 0 && zoneRight < img_w && zoneBottom < img_h))
                             {
                                 ChCount = 1;
                                 if (stopPreviewOnCapture) StopPreview();
                                 StopAutoCapture();
-                                Bitmap orb = getK3Image(img1, bb[4], bb[5], bb[3], bb[1], bb[2], bb[0]);    //K3
+                                Bitmap k3Image = getK3Image(kbitmap, result[4], result[5], result[3], result[1], result[2], result[0]);    //K3
                                 next = true;
-                                captureCompletedImage(this, new IrisEventArg(bb, orb, CapKind));
+                                captureCompletedImage(this, new IrisEventArg(result, k3Image, CapKind));
                             }
-                            else if (CapKind == (int)Constants.ISOTYPE && (bb2 > 0 && cc2 > 0 && cc3 < img_w && cc4 < img_h))
+                            else if (CapKind == (int)Constants.ISOTYPE && (zoneLeft > 0 && zoneTop > 0 && zoneRight < img_w && zoneBottom < img_h))
                             {
                                 ChCount = 1;
-                                Bitmap orb = getK7Image(img1, bb[0], bb[1], bb[3], bb[0], bb[1], bb[2]);
+                                Bitmap k7Image = getK7Image(kbitmap, result[0], result[1], result[3], result[0], result[1], result[2]);
 
-                                if (orb != null)
+                                if (k7Image != null)
                                 {
-                                    int[] ittt = BmpToArrayK7(orb);
+                                    int[] pixels = BmpToArrayK7(k7Image);
 
-                                    int q2 = Marshal.SizeOf(ittt[0]) * ittt.Length;
-                                    IntPtr xx1 = Marshal.AllocHGlobal(q2);
-                                    byte[] iImg = null;
+                                    int size = Marshal.SizeOf(pixels[0]) * pixels.Length;
+                                    IntPtr pixelBuffer = Marshal.AllocHGlobal(size);
+                                    byte[] j2k = null;
                                     try
                                     {
-                                        Marshal.Copy(ittt, 0, xx1, ittt.Length);
+                                        Marshal.Copy(pixels, 0, pixelBuffer, pixels.Length);
                                     }
                                     catch (Exception ep)
                                     {
                                         Console.WriteLine(ep.ToString());
                                     }
 
-                                    int command = 180;
+                                    int compression = 180;
                                     do
                                     {
-                                        string com = Convert.ToString(command);
-
-                                        int ix = ImageToJ2k(xx1, "a.bmp", "ccc.jp2", com, orb.Width, orb.Height, 24);
-                                        iImg = File.ReadAllBytes("ccc.jp2");
-                                        command += 10;
-                                    } while (iImg.Length > 2490);
+                                        ImageToJ2k(pixelBuffer, "a.bmp", "ccc.jp2", Convert.ToString(compression), k7Image.Width, k7Image.Height, 24);
+                                        j2k = File.ReadAllBytes("ccc.jp2");
+                                        compression += 10;
+                                    } while (j2k.Length > 2490);
 
 
                                     File.Delete("ccc.j2k");
 
-                                    if (iImg.Length < 2490)
+                                    if (j2k.Length < 2490)
                                     {
-                                        byte[] iso_byte = toIIR_2011(iImg, 0, 0, 0, 0, 0, 0, orb.Height, orb.Width, 8, IrisPosition, 7);
-                                        if (iso_byte != null)
+                                        byte[] isoRecord = toIIR_2011(j2k, 0, 0, 0, 0, 0, 0, k7Image.Height, k7Image.Width, 8, IrisPosition, 7);
+                                        if (isoRecord != null)
                                         {
                                             if (stopPreviewOnCapture) StopPreview();
                                             StopAutoCapture();
                                             next = true;
-                                            captureCompletedImage(this, new IrisEventArg(bb, orb, CapKind));
-                                            CaptureCompletedIso(this, iso_byte);
+                                            captureCompletedImage(this, new IrisEventArg(result, k7Image, CapKind));
+                                            CaptureCompletedIso(this, isoRecord);
                                         }
                                     }
                                 }
@@ -1005,14 +964,14 @@ namespace LanmeVio
                         else
                         {
                             next = true;
-                            FrameRecieve(this, new NewFrameEventArgs(kbitmap, score, bb));
+                            FrameRecieve(this, new NewFrameEventArgs(kbitmap, score, result));
                         }
 
                     }
                     else
                     {
                         next = true;
-                        FrameRecieve(this, new NewFrameEventArgs(kbitmap, score, bb));
+                        FrameRecieve(this, new NewFrameEventArgs(kbitmap, score, result));
                     }
                 }
             }
@@ -1286,7 +1245,7 @@ namespace LanmeVio
                    new System.Drawing.Rectangle(0, 0, img.Width, img.Height),
                    0, 0, img.Width, img.Height,
                    GraphicsUnit.Pixel, imgAttr);
-                return img; ;
+                return img;
             }
             catch (Exception e) { Console.WriteLine("Gray scale " + e.ToString()); }
             return null;
@@ -1342,11 +1301,11 @@ namespace LanmeVio
                 iris.x0 = ix;
                 iris.y0 = iy;
                 iris.radius = ir;
-                Bitmap ori = ExtBitmap.Contrast(bmp, 15);
+                Bitmap contrasted = ExtBitmap.Contrast(bmp, 15);
 
-                Bitmap lid = ExtBitmap.Eyelids(ori);
-                Bitmap iso = ExtBitmap.getEyelids(lid, pupil, iris, ori);
-                return iso;
+                Bitmap eyelids = ExtBitmap.Eyelids(contrasted);
+                Bitmap masked = ExtBitmap.getEyelids(eyelids, pupil, iris, contrasted);
+                return masked;
             }
             catch (Exception e) { }
             return null;
@@ -1384,27 +1343,21 @@ namespace LanmeVio
         {
             int Height = image.Height;
             int Width = image.Width;
-            double avgg = 0;
             int cnt = 0;
-            double q1 = 0;
-            int[] iris = new int[image.Width * image.Height];
+            int[] pixels = new int[image.Width * image.Height];
             BitmapData BD1 = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
-            int stride = BD1.Stride;
-            IntPtr Scan0 = BD1.Scan0;
+            byte* p = (byte*)BD1.Scan0;
 
-            byte* p = (byte*)(void*)Scan0;
+            int nOffset = BD1.Stride - Width * 3;
 
-            int nOffset = stride - Width * 3;
-
-            byte a1,a2,a3;
+            byte grey;
             for (int y = 0; y < Height; ++y)
             {
                 for (int x = 0; x < Width; ++x)
                 {
-                    a1 = p[0];
-                    iris[cnt] = RGB2Color(a1, a1, a1);
+                    grey = p[0];
+                    pixels[cnt] = RGB2Color(grey, grey, grey);
 
-                    q1 += a1;
                     cnt++;
 
                     p += 3;
@@ -1415,7 +1368,7 @@ namespace LanmeVio
             image.UnlockBits(BD1);
 
             
-            return iris;
+            return pixels;
         }
         private static int RGB2Color(int r, int g, int b)
         {
@@ -1428,111 +1381,110 @@ namespace LanmeVio
         /// </summary>
         private static byte[] toIIR_2011(byte[] data, int largecenx, int largecety, int largeradius, int smallcenx, int smallcety, int smallradius, int height, int width, int kind, int subtype,int kindi)
         {
-            DateTime dodo = System.DateTime.Now;
-           int dd1= Convert.ToInt32(dodo.ToString("yyyy"));
-            int mm1 = Convert.ToInt32(dodo.ToString("MM"));
-            int dd2 = Convert.ToInt32(dodo.ToString("dd"));
-            int dd3 = Convert.ToInt32(dodo.ToString("HH"));
-            int dd4 = Convert.ToInt32(dodo.ToString("mm"));
-            int dd5 = Convert.ToInt32(dodo.ToString("ss"));
-            string dd6 = dodo.ToString("fff");
+            DateTime now = System.DateTime.Now;
+           int year= Convert.ToInt32(now.ToString("yyyy"));
+            int month = Convert.ToInt32(now.ToString("MM"));
+            int day = Convert.ToInt32(now.ToString("dd"));
+            int hour = Convert.ToInt32(now.ToString("HH"));
+            int minute = Convert.ToInt32(now.ToString("mm"));
+            int second = Convert.ToInt32(now.ToString("ss"));
             
             // The year is three hex digits and gets one leading zero, and the month is one hex
             // digit and gets one too. Other fields are padded to two digits, for example hour 9
             // becomes "09" and second 45 becomes "2D". With "ffff" this makes 18 hex chars, or 9
             // bytes.
-            string dd7 = "0"+dd1.ToString("X");
-            string dd8 = "0" + mm1.ToString("X");
-            string dd9 = dd2.ToString("X");
-            string dd10 = dd3.ToString("X");
-            string dd11 = dd4.ToString("X");
-            string dd12 = dd5.ToString("X");
-            if (dd10.Length == 1)
+            string hexYear = "0"+year.ToString("X");
+            string hexMonth = "0" + month.ToString("X");
+            string hexDay = day.ToString("X");
+            string hexHour = hour.ToString("X");
+            string hexMinute = minute.ToString("X");
+            string hexSecond = second.ToString("X");
+            if (hexHour.Length == 1)
             {
-                dd10 = "0" + dd10;
+                hexHour = "0" + hexHour;
             }
-            if (dd9.Length == 1)
+            if (hexDay.Length == 1)
             {
-                dd9 = "0" + dd9;
+                hexDay = "0" + hexDay;
             }
-            if (dd11.Length == 1)
+            if (hexMinute.Length == 1)
             {
-                dd11 = "0" + dd11;
+                hexMinute = "0" + hexMinute;
             }
-            if (dd12.Length == 1)
+            if (hexSecond.Length == 1)
             {
-                dd12 = "0" + dd12;
+                hexSecond = "0" + hexSecond;
             }
-            string dd13 = dd7+dd8+dd9+dd10+dd11+dd12+"ffff";
-            byte[] IIR_TIME = Pelderio.StringToByteArray(dd13);
+            string hexTime = hexYear+hexMonth+hexDay+hexHour+hexMinute+hexSecond+"ffff";
+            byte[] IIR_TIME = Pelderio.StringToByteArray(hexTime);
             int data_length = data.Length;
             // 17 + 51 is the 68 bytes of fixed fields written around the image. That is a 16-byte
             // general header plus 52 bytes before the data, so a 2400-byte image gives 2468.
             int total_size = data_length + 17 + 51;
-            MemoryStream mw1 = new MemoryStream();
-            DataOutputStream dd = new DataOutputStream(new BinaryWriter(mw1));
-            dd.WriteBytes("IIR\0");
-            dd.WriteBytes("020\0");
-            dd.WriteInt(total_size);
-            dd.WriteShort(1);
-            dd.WriteBytes((byte)0);
-            dd.WriteBytes((byte)1);
+            MemoryStream buffer = new MemoryStream();
+            DataOutputStream stream = new DataOutputStream(new BinaryWriter(buffer));
+            stream.WriteBytes("IIR\0");
+            stream.WriteBytes("020\0");
+            stream.WriteInt(total_size);
+            stream.WriteShort(1);
+            stream.WriteBytes((byte)0);
+            stream.WriteBytes((byte)1);
             
             // Length after the general header. The 16 covers the two 4-char tags, one int, one
             // short and two bytes written above.
-            int q1 = total_size - 16;
-            dd.WriteInt(q1);
-            dd.Write(IIR_TIME, 0, IIR_TIME.Length);
+            int length = total_size - 16;
+            stream.WriteInt(length);
+            stream.Write(IIR_TIME, 0, IIR_TIME.Length);
 
-            dd.WriteBytes((byte)1);
+            stream.WriteBytes((byte)1);
             byte[] EYE_COLOR = Pelderio.StringToByteArray("2863");
-            dd.Write(EYE_COLOR, 0, EYE_COLOR.Length);
+            stream.Write(EYE_COLOR, 0, EYE_COLOR.Length);
             byte[] RESERVED_BYTES = Pelderio.StringToByteArray("0000");
-            dd.Write(RESERVED_BYTES, 0, RESERVED_BYTES.Length);
-            dd.WriteBytes((byte)0);
-            dd.WriteBytes((byte)0);
+            stream.Write(RESERVED_BYTES, 0, RESERVED_BYTES.Length);
+            stream.WriteBytes((byte)0);
+            stream.WriteBytes((byte)0);
             
             
-            dd.WriteBytes((byte)1);
-            dd.WriteBytes((byte)subtype);
+            stream.WriteBytes((byte)1);
+            stream.WriteBytes((byte)subtype);
 
-            dd.WriteBytes((byte)kindi);
-            dd.WriteBytes((byte)10);
-            dd.WriteBytes((byte)0);
+            stream.WriteBytes((byte)kindi);
+            stream.WriteBytes((byte)10);
+            stream.WriteBytes((byte)0);
 
-            dd.WriteShort((Int16)width);
+            stream.WriteShort((Int16)width);
             //Write Height
-            dd.WriteShort((Int16)height);
+            stream.WriteShort((Int16)height);
 
             //IRIS_PROPERTIES_1
-            dd.WriteBytes((byte)8);
+            stream.WriteBytes((byte)8);
             //IRIS_PROPERTIES_2
-            dd.WriteShort((Int16)205);
+            stream.WriteShort((Int16)205);
             //IRIS_PROPERTIES_3
-            dd.WriteShort((Int16)(-1));
+            stream.WriteShort((Int16)(-1));
             //IRIS_PROPERTIES_4
-            dd.WriteShort((Int16)(-1));
+            stream.WriteShort((Int16)(-1));
             //IRIS_CENTER_SMALL_X
-            dd.WriteShort((Int16)smallcenx);
+            stream.WriteShort((Int16)smallcenx);
             //IRIS_CENTER_LARGE_X
-            dd.WriteShort((Int16)largecenx);
+            stream.WriteShort((Int16)largecenx);
             //IRIS_CENTER_SMALL_Y
-            dd.WriteShort((Int16)smallcety);
+            stream.WriteShort((Int16)smallcety);
             //IRIS_CENTER_LARGE_Y
-            dd.WriteShort((Int16)largecety);
+            stream.WriteShort((Int16)largecety);
             //IRIS_DIAMETER_SM_X
-            dd.WriteShort((Int16)smallradius );
+            stream.WriteShort((Int16)smallradius );
             //IRIS_DIAMETER_LG_X
-            dd.WriteShort((Int16)largeradius );
+            stream.WriteShort((Int16)largeradius );
             // The image length comes directly before the image bytes. It is the last of the 52
             // fixed bytes.
-            dd.WriteInt(data_length);
-            dd.Write(data, 0, data.Length);
+            stream.WriteInt(data_length);
+            stream.Write(data, 0, data.Length);
             
             
-            dd.Flush();
-            byte[] data33 = mw1.ToArray();
-            return data33;
+            stream.Flush();
+            byte[] record = buffer.ToArray();
+            return record;
         }
 
         /// <summary>
@@ -1571,30 +1523,27 @@ namespace LanmeVio
         {
             int Height = image.Height;
             int Width = image.Width;
-            byte[] iris = new byte[ Width * Height];
+            byte[] pixels = new byte[ Width * Height];
             // LockBits converts to 24-bit if the bitmap is stored in another format.
             BitmapData BD1 = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
             int count = 0;
-            int stride = BD1.Stride;
-            IntPtr Scan0 = BD1.Scan0;
-            
-            byte* p = (byte*)(void*)Scan0;
+            byte* p = (byte*)BD1.Scan0;
 
-            int nOffset = stride - Width * 3;
+            int nOffset = BD1.Stride - Width * 3;
 
             for (int y = 0; y < Height; ++y)
             {
                 for (int x = 0; x < Width; ++x)
                 {
                     
-                    iris[count]= p[0];
+                    pixels[count]= p[0];
                     count++;
                     p += 3;
                 }
                 p += nOffset;
             }
             image.UnlockBits(BD1); 
-            return iris;
+            return pixels;
         }
 
 
