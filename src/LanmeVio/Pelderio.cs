@@ -206,7 +206,7 @@ namespace LanmeVio
                         if (captureTimeOut > 0)
                         {
                             captureStart = System.DateTime.Now;
-                            stop = captureStart.AddMilliseconds((double)captureTimeOut);
+                            stop = captureStart.AddMilliseconds(captureTimeOut);
                         }
                         // Only the first start after initialization or a stop spawns pCheck; an
                         // older worker then leaves its loop, and the new one waits for it to end.
@@ -250,7 +250,7 @@ namespace LanmeVio
                         if (captureTimeOut > 0)
                         {
                             captureStart = System.DateTime.Now;
-                            stop = captureStart.AddMilliseconds((double)captureTimeOut);
+                            stop = captureStart.AddMilliseconds(captureTimeOut);
                         }
                         if (!isAutocaptureStart)
                         {
@@ -281,7 +281,7 @@ namespace LanmeVio
                     if (captureTimeOut > 0)
                     {
                         captureStart = System.DateTime.Now;
-                        stop = captureStart.AddMilliseconds((double)captureTimeOut);
+                        stop = captureStart.AddMilliseconds(captureTimeOut);
                     }
                 }
                 return true;
@@ -1011,7 +1011,7 @@ namespace LanmeVio
                     if (captureTimeOut > 0)
                     {
                         captureStart = System.DateTime.Now;
-                        stop = captureStart.AddMilliseconds((double)captureTimeOut);
+                        stop = captureStart.AddMilliseconds(captureTimeOut);
                     }
                     else
                     {

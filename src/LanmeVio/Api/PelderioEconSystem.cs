@@ -155,12 +155,12 @@ namespace LanmeVio.Api
         public void oncallback(IntPtr c, int val)
         {
 
-            Byte[] RGBDat = new Byte[val];
+            Byte[] YUVData = new Byte[val];
             
 
 
                   
-           Marshal.Copy(c, RGBDat, 0, val);
+           Marshal.Copy(c, YUVData, 0, val);
            // The frame size is fixed at 640x480, whatever val says; a shorter buffer will throw
            // inside the conversion.
            int width =640, height = 480;
@@ -170,7 +170,7 @@ namespace LanmeVio.Api
            // 640*480*3 = 921600 bytes, matching the Format24bppRgb bitmap created below.
            byte[] RGBData = new byte[width * height *bpp];
 
-            YUV2RGBManaged(RGBDat, RGBData, width, height);
+            YUV2RGBManaged(YUVData, RGBData, width, height);
 
 
             Bitmap curBitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
@@ -576,21 +576,15 @@ namespace LanmeVio.Api
                             if (ChCount == 0)
                             {
 
-                                Bitmap Oimg = (Bitmap)OriginalBMP.Clone();
-                                Bitmap bmp = Oimg;
+                                Bitmap frame = (Bitmap)OriginalBMP.Clone();
                                 if (ChCount == 0)
                                 {
 
-                                    if (Oimg != null)
+                                    if (frame != null)
                                     {
 
-                                        if (bmp != null)
-                                        {
-
-                                            int[] kInt = new int[7];
-                                            FrameRecieve?.Invoke(this, new NewFrameEventArgs(bmp, 0, kInt));
-
-                                        }
+                                        int[] result = new int[7];
+                                        FrameRecieve?.Invoke(this, new NewFrameEventArgs(frame, 0, result));
 
                                     }
 
@@ -602,10 +596,10 @@ namespace LanmeVio.Api
                                 // again.
                                 if (startcapture && next)
                                 {
-                                    if (Oimg != null)
+                                    if (frame != null)
                                     {
 
-                                        pbmp = (Bitmap)bmp.Clone();
+                                        pbmp = (Bitmap)frame.Clone();
 
                                         if (pbmp != null)
                                         {
@@ -621,7 +615,7 @@ namespace LanmeVio.Api
                                     }
 
                                 }
-                                Oimg.Dispose();
+                                frame.Dispose();
 
 
                             }
@@ -653,19 +647,19 @@ namespace LanmeVio.Api
         private int[] fromfile(Bitmap bmp)
         {
 
-            int[] d = new int[7];
+            int[] result = new int[7];
             try
             {
-                Bitmap gcoy = irisobj.Grayscale(bmp);
-                Bitmap reize = ResizeBitmap(ref gcoy, gcoy.Width / fact, gcoy.Height / fact);
-                d = irisobj.findIris(ref reize, 0X3E8);
+                Bitmap grey = irisobj.Grayscale(bmp);
+                Bitmap scaled = ResizeBitmap(ref grey, grey.Width / fact, grey.Height / fact);
+                result = irisobj.findIris(ref scaled, 0X3E8);
             }
             catch (Exception e)
             {
                 System.Console.WriteLine(e.ToString());
 
             }
-            return d;
+            return result;
 
 
 
@@ -696,15 +690,15 @@ namespace LanmeVio.Api
                             Bitmap OriginalBMP = pbmp;
                             // The score and the iris search both use the frame scaled by 1/fact,
                             // while cropping uses the full-size frame; with fact 1 the two match.
-                            Bitmap bmpre =ResizeBitmap(ref pbmp, pbmp.Width/fact, pbmp.Height/fact);
-                            int sharp = irisobj.getScore(ref bmpre);
+                            Bitmap scaled =ResizeBitmap(ref pbmp, pbmp.Width/fact, pbmp.Height/fact);
+                            int sharp = irisobj.getScore(ref scaled);
                            
-                            int wid = OriginalBMP.Width;
-                            int heig = OriginalBMP.Height;
+                            int width = OriginalBMP.Width;
+                            int height = OriginalBMP.Height;
 
 
 
-                            int[] kInt = new int[7];
+                            int[] result = new int[7];
 
 
                             System.Console.WriteLine(sharp);
@@ -713,47 +707,36 @@ namespace LanmeVio.Api
                             if (startcapture)
                             {
                                 
-                                DateTime start1;
-                                start1 = DateTime.Now;
-
-                                kInt = irisobj.findIris(ref bmpre, sharp);
+                                result = irisobj.findIris(ref scaled, sharp);
                                 
                             
 
-                                int pc = kInt[0];
-                                int lc = kInt[1];
 
 
                                 //iris center and radius
-                                int ix = (kInt[4]);
-                                int iy = (kInt[5]);
-                                int ir = (kInt[3]);
+                                int irisX = (result[4]);
+                                int irisY = (result[5]);
+                                int irisRadius = (result[3]);
 
                                 //add padding to radius for pupil
                                 //padding ratio =  60% left&right 20% top&down  
-                                int extx6 =(int) (0.6 * ir);
-                                int exty2 = (int) (0.2 * ir);
-                                int pxwith = ir + ir + (extx6 * 2); 
-                                int pxheight = ir + ir + (exty2 * 2);
-                                int pxcenx = ix - ir - extx6;
-                                int pxceny = iy - ir - exty2;
-                                int pxcenw = ix + ir + extx6;
-                                int pxcenh = iy + ir + exty2;
+                                int marginX =(int) (0.6 * irisRadius);
+                                int marginY = (int) (0.2 * irisRadius);
+                                int zoneLeft = irisX - irisRadius - marginX;
+                                int zoneTop = irisY - irisRadius - marginY;
+                                int zoneRight = irisX + irisRadius + marginX;
+                                int zoneBottom = irisY + irisRadius + marginY;
 
 
 
-                                // findIris's kInt[3] is treated as the iris radius; anything under
+                                // findIris's result[3] is treated as the iris radius; anything under
                                 // 100 pixels is dropped and the next sampled frame is tried.
-                                if (kInt[3] >= 100)//100 is the minimum iris radius
+                                if (result[3] >= 100)//100 is the minimum iris radius
                                 {
 
                                     ChCount = 1;
 
-                                        DateTime end1;
-                                        end1 = DateTime.Now;
                                         int kind = CapKind;
-                                        long ms = System.Math.Abs(
-                                            end1.Millisecond - start1.Millisecond);
                                         if (CapKind == (int)Constants.ACQ_SINGLE_ATTEMPT || CapKind == (int)Constants.ACQ_MULTIPLE_ATTEMPT)
                                         {
 
@@ -761,43 +744,41 @@ namespace LanmeVio.Api
                                                 StopPreview();
 
                                             StopAutoCapture();
-                                            Bitmap mp = OriginalBMP;
 
                                                 pbmp = null;
 
-                                            if (mp != null)
+                                            if (OriginalBMP != null)
                                             { ChCount = 1;
 
                                                 pbmp = null;
 
-                                                captureCompletedImage(this, new IrisEventArg(kInt, mp,
+                                                captureCompletedImage(this, new IrisEventArg(result, OriginalBMP,
                                                   kind));
 
 
                                             }
-                                            mp = null;
 
                                             next = true;
 
 
                                     }
 
-                                        else if (CapKind == (int)Constants.TICKET&& (pxcenx>0 && pxceny>0 && pxcenw<wid && pxcenh<heig))
+                                        else if (CapKind == (int)Constants.TICKET&& (zoneLeft>0 && zoneTop>0 && zoneRight<width && zoneBottom<height))
                                     {
                                         ChCount = 1;
                                         if (stopPreviewOnCapture)
                                             StopPreview();
 
                                         StopAutoCapture();
-                                        Bitmap mp = getK3Image(OriginalBMP,
-                                           kInt[4], kInt[5], kInt[3], kInt[1], kInt[2], kInt[0]+5);
+                                        Bitmap k3Image = getK3Image(OriginalBMP,
+                                           result[4], result[5], result[3], result[1], result[2], result[0]+5);
                                             pbmp = null;
 
-                                        if (mp != null)
+                                        if (k3Image != null)
                                         {
 
 
-                                            captureCompletedImage(this, new IrisEventArg(kInt, mp,
+                                            captureCompletedImage(this, new IrisEventArg(result, k3Image,
                                                 kind));
 
 
@@ -805,37 +786,36 @@ namespace LanmeVio.Api
 
                                             next = true;
 
-                                            mp = null;
+                                            k3Image = null;
                                         
 
                                         }
-                                        else if (CapKind == (int)Constants.ISOTYPE&& (pxcenx > 0 && pxceny > 0 && pxcenw < wid && pxcenh < heig))
+                                        else if (CapKind == (int)Constants.ISOTYPE&& (zoneLeft > 0 && zoneTop > 0 && zoneRight < width && zoneBottom < height))
                                         {
                                             ChCount = 1;
                                             if (stopPreviewOnCapture)
                                                 StopPreview();
                                             StopAutoCapture();
-                                            Bitmap orig = OriginalBMP;
-                                             Bitmap mp = getK7Image(OriginalBMP,
-                                                kInt[4], kInt[5], kInt[3], kInt[1], kInt[2], kInt[0] + 5);
+                                             Bitmap k7Image = getK7Image(OriginalBMP,
+                                                result[4], result[5], result[3], result[1], result[2], result[0] + 5);
 
 
-                                            if (mp != null)
+                                            if (k7Image != null)
                                             {
 
-                                                int[] imgData = BmpToArrayK7(mp);
-                                                int size = Marshal.SizeOf(imgData[0]) *
-                                                           imgData.Length;
+                                                int[] pixels = BmpToArrayK7(k7Image);
+                                                int size = Marshal.SizeOf(pixels[0]) *
+                                                           pixels.Length;
 
-                                                IntPtr pnt = Marshal.AllocHGlobal(size);
+                                                IntPtr pixelBuffer = Marshal.AllocHGlobal(size);
 
-                                                byte[] jKDATA = null;
+                                                byte[] j2k = null;
 
                                                
 
                                                 try
                                                 {
-                                                    Marshal.Copy(imgData, 0, pnt, (imgData.Length));
+                                                    Marshal.Copy(pixels, 0, pixelBuffer, (pixels.Length));
                                                 }
                                                 catch(Exception e)
                                                 {
@@ -845,47 +825,46 @@ namespace LanmeVio.Api
                                                 // it by 10 until the encoded file is at most 2490
                                                 // bytes; the loop never ends if the size never
                                                 // falls.
-                                                int jio2 = 180;
+                                                int compression = 180;
                                                 
                                                 do
                                                 {
-                                                    string strCmp = Convert.ToString(jio2);
-                                                     int succ = ImageToJ2k(pnt, "a.bmp", tempPath, strCmp,mp.Width,mp.Height, 24);
-                                                    jKDATA = File.ReadAllBytes(tempPath);
-                                                    jio2 = jio2 + 10;
+                                                    ImageToJ2k(pixelBuffer, "a.bmp", tempPath, Convert.ToString(compression),k7Image.Width,k7Image.Height, 24);
+                                                    j2k = File.ReadAllBytes(tempPath);
+                                                    compression = compression + 10;
                                                 }
-                                     while (jKDATA.Length > 2490);
+                                     while (j2k.Length > 2490);
 
 
 
                                                 File.Delete(tempPath);
-                                                Marshal.FreeHGlobal(pnt);
+                                                Marshal.FreeHGlobal(pixelBuffer);
 
 
                                                 // The loop leaves the encoded file at most 2490
                                                 // bytes long.
-                                                if (jKDATA.Length<= 2490)
+                                                if (j2k.Length<= 2490)
                                                 {
                                                     
                                                     //bmp encoded within sdk
 
-                                                    byte[] resdata = toIIR_2011(jKDATA, 0, 0, 0, 0, 0,
-                                                         0, mp.Height, mp.Width, 8, IrisPosition, 7);
+                                                    byte[] isoRecord = toIIR_2011(j2k, 0, 0, 0, 0, 0,
+                                                         0, k7Image.Height, k7Image.Width, 8, IrisPosition, 7);
 
 
-                                                    if (resdata != null)
+                                                    if (isoRecord != null)
                                                     {
 
                                                         ChCount = 1;
                                                             pbmp = null;
 
-                                                        if (mp != null)
+                                                        if (k7Image != null)
                                                         {
 
 
-                                                            captureCompletedImage?.Invoke(this, new IrisEventArg(kInt, mp,
+                                                            captureCompletedImage?.Invoke(this, new IrisEventArg(result, k7Image,
                                                                 kind));
-                                                            CaptureCompletedIso(this, resdata);
+                                                            CaptureCompletedIso(this, isoRecord);
                                                         }
                                                                 
                                                         }
@@ -984,56 +963,42 @@ namespace LanmeVio.Api
                 kbitmap = grayscale(ref bmp);
                 if (kbitmap != null)
                 {
-                    Bitmap OriginalBMP = kbitmap;
-                    Bitmap monbmp = kbitmap;
-                    Bitmap bmpre =
+                    Bitmap scaled =
                         ResizeBitmap(ref kbitmap, kbitmap.Width / fact, kbitmap.Height / fact);
-                    Bitmap bmpreQ =
-                        ResizeBitmap(ref kbitmap, kbitmap.Width / fact, kbitmap.Height / fact);
-                    int sharp = irisobj.getScore(ref bmpreQ);
+                    int sharp = irisobj.getScore(ref scaled);
                    
-                    int wid = OriginalBMP.Width;
-                    int heig = OriginalBMP.Height;
+                    int width = kbitmap.Width;
+                    int height = kbitmap.Height;
 
-                    int[] kInt = new int[7];
+                    int[] result = new int[7];
 
 
                     if (startcapture)
                     {
                        
-                        DateTime start;
-                        start = DateTime.Now;
-                        kInt = irisobj.findIris(ref bmpreQ, sharp);
+                        result = irisobj.findIris(ref scaled, sharp);
                         
-                    System.Console.WriteLine("lr"+kInt[3]);
+                    System.Console.WriteLine("lr"+result[3]);
 
-                        int pc = kInt[0];
-                        int lc = kInt[1];
                         
                         //iris center and radius
-                        int ix = (kInt[4]);
-                        int iy = (kInt[5]);
-                        int ir = (kInt[3]);
+                        int irisX = (result[4]);
+                        int irisY = (result[5]);
+                        int irisRadius = (result[3]);
 
                         //add padding to radius for pupil
                         //padding ratio =  60% left&right 20% top&down
-                        int extx6 = (int)(0.6 * ir);
-                        int exty2 = (int)(0.2 * ir);
-                        int pxwith = ir + ir + (extx6 * 2);
-                        int pxheight = ir + ir + (exty2 * 2);
-                        int pxcenx = ix - ir - extx6;
-                        int pxceny = iy - ir - exty2;
-                        int pxcenw = ix + ir + extx6;
-                        int pxcenh = iy + ir + exty2;
-                        if (kInt[0] >= pupilRadiusMin && kInt[0] <= pupilRadiusMax)
+                        int marginX = (int)(0.6 * irisRadius);
+                        int marginY = (int)(0.2 * irisRadius);
+                        int zoneLeft = irisX - irisRadius - marginX;
+                        int zoneTop = irisY - irisRadius - marginY;
+                        int zoneRight = irisX + irisRadius + marginX;
+                        int zoneBottom = irisY + irisRadius + marginY;
+                        if (result[0] >= pupilRadiusMin && result[0] <= pupilRadiusMax)
                         {
-                            if (kInt[3] >= limbusRadiusMin && kInt[3] <= limbusRadiusMax)
+                            if (result[3] >= limbusRadiusMin && result[3] <= limbusRadiusMax)
                             {
 
-                                DateTime end;
-                                end = DateTime.Now;
-                                long ms = System.Math.Abs(
-                                    end.Millisecond - start.Millisecond);
                                 if (CapKind == (int)Constants.ACQ_SINGLE_ATTEMPT ||
                                     CapKind == (int)Constants.ACQ_MULTIPLE_ATTEMPT)
                                 {
@@ -1043,13 +1008,13 @@ namespace LanmeVio.Api
 
                                     StopAutoCapture();
                                     next = true;
-                                    captureCompletedImage(this, new IrisEventArg(kInt, OriginalBMP,
+                                    captureCompletedImage(this, new IrisEventArg(result, kbitmap,
                                         CapKind));
                                     next = true;
 
                                 }
 
-                                else if (CapKind == (int)Constants.TICKET && (pxcenx > 0 && pxceny > 0 && pxcenw < wid && pxcenh < heig))
+                                else if (CapKind == (int)Constants.TICKET && (zoneLeft > 0 && zoneTop > 0 && zoneRight < width && zoneBottom < height))
                                 {
                                     ChCount = 1;
                                     if (stopPreviewOnCapture)
@@ -1057,66 +1022,65 @@ namespace LanmeVio.Api
 
                                     StopAutoCapture();
 
-                                    Bitmap mp = getK3Image(monbmp, kInt[4], kInt[5], kInt[3], kInt[1], kInt[2],kInt[0]);
+                                    Bitmap k3Image = getK3Image(kbitmap, result[4], result[5], result[3], result[1], result[2],result[0]);
                                     next = true;
-                                    captureCompletedImage(this, new IrisEventArg(kInt, mp, CapKind));
+                                    captureCompletedImage(this, new IrisEventArg(result, k3Image, CapKind));
 
                                 }
-                                else if (CapKind == (int)Constants.ISOTYPE && (pxcenx > 0 && pxceny > 0 && pxcenw < wid && pxcenh < heig))
+                                else if (CapKind == (int)Constants.ISOTYPE && (zoneLeft > 0 && zoneTop > 0 && zoneRight < width && zoneBottom < height))
                                 {
                                     ChCount = 1;
 
-                                    Bitmap mp = getK7Image(monbmp, kInt[4], kInt[5], kInt[3], kInt[1], kInt[2], kInt[0]);
+                                    Bitmap k7Image = getK7Image(kbitmap, result[4], result[5], result[3], result[1], result[2], result[0]);
 
 
-                                    if (mp != null)
+                                    if (k7Image != null)
                                     {
 
-                                        int[] imgData = BmpToArrayK7(mp);
-                                        int size = Marshal.SizeOf(imgData[0]) *
-                                                        imgData.Length;
+                                        int[] pixels = BmpToArrayK7(k7Image);
+                                        int size = Marshal.SizeOf(pixels[0]) *
+                                                        pixels.Length;
 
-                                        IntPtr pnt = Marshal.AllocHGlobal(size);
+                                        IntPtr pixelBuffer = Marshal.AllocHGlobal(size);
 
-                                        byte[] jKDATA = null;
+                                        byte[] j2k = null;
 
 
 
                                         try
                                         {
-                                            Marshal.Copy(imgData, 0, pnt, (imgData.Length));
+                                            Marshal.Copy(pixels, 0, pixelBuffer, (pixels.Length));
                                         }
                                         catch (Exception e)
                                         {
                                             System.Console.WriteLine(e.ToString());
                                         }
-                                        int jio2 = 180;
+                                        int compression = 180;
 
                                         do
                                         {
-                                            string strCmp = Convert.ToString(jio2);
                                             // Unlike pCheck this writes ccc.jp2 relative to the
                                             // working directory, not the temp folder.
-                                            int succ = ImageToJ2k(pnt, "a.bmp", "ccc.jp2", strCmp, mp.Width, mp.Height, 24);
-                                            jKDATA = File.ReadAllBytes("ccc.jp2");
-                                            jio2 = jio2 + 10;
+                                            ImageToJ2k(pixelBuffer, "a.bmp", "ccc.jp2", Convert.ToString(compression), k7Image.Width, k7Image.Height, 24);
+                                            j2k = File.ReadAllBytes("ccc.jp2");
+                                            compression = compression + 10;
                                         }
-                                        while (jKDATA.Length > 2490);
+                                        while (j2k.Length > 2490);
 
 
 
                                         File.Delete("ccc.jp2");
 
-                                        if (jKDATA.Length < 2490)
+                                        if (j2k.Length < 2490)
                                         {
                                           //bmp encoded within sdk
 
 
-                                            byte[] resdata = toIIR_2011(jKDATA, 0, 0, 0 , 0, 0,
-                                                 0, mp.Height, mp.Width, 8, IrisPosition, 7);
+                                            byte[] isoRecord = toIIR_2011(j2k, 0, 0, 0 , 0, 0,
+                                                 0, k7Image.Height, k7Image.Width, 8, IrisPosition, 7);
 
 
-                                            if (resdata != null)
+                                            if (isoRecord != null)
                                             {
                                                 if (stopPreviewOnCapture)
                                                     StopPreview();
@@ -1124,8 +1088,8 @@ namespace LanmeVio.Api
                                                 StopAutoCapture();
                                                 next = true;
 
-                                                captureCompletedImage(this, new IrisEventArg(kInt, mp, CapKind));
-                                                CaptureCompletedIso(this, resdata);
+                                                captureCompletedImage(this, new IrisEventArg(result, k7Image, CapKind));
+                                                CaptureCompletedIso(this, isoRecord);
 
                                             }
 
@@ -1142,7 +1106,7 @@ namespace LanmeVio.Api
                             else
                             {
                                 next = true;
-                                FrameRecieve(this, new NewFrameEventArgs(kbitmap, sharp, kInt));
+                                FrameRecieve(this, new NewFrameEventArgs(kbitmap, sharp, result));
                             }
 
 
@@ -1151,7 +1115,7 @@ namespace LanmeVio.Api
                         else
                         {
                             next = true;
-                            FrameRecieve(this, new NewFrameEventArgs(kbitmap, sharp, kInt));
+                            FrameRecieve(this, new NewFrameEventArgs(kbitmap, sharp, result));
                         }
 
                     }
@@ -1159,7 +1123,7 @@ namespace LanmeVio.Api
                     else
                     {
                         next = true;
-                        FrameRecieve(this, new NewFrameEventArgs(kbitmap, sharp, kInt));
+                        FrameRecieve(this, new NewFrameEventArgs(kbitmap, sharp, result));
                     }
 
 
@@ -1234,7 +1198,7 @@ namespace LanmeVio.Api
         private Bitmap ResizeBitmap(ref Bitmap sourceBMP, int width, int height)
         {
             Bitmap result = new Bitmap(width, height);
-            using (Graphics g = Graphics.FromImage((Image)result))
+            using (Graphics g = Graphics.FromImage(result))
                 g.DrawImage(sourceBMP, 0, 0, width, height);
             return result;
         }
@@ -1249,7 +1213,7 @@ namespace LanmeVio.Api
             {
                 if (isStartPreview())
                 {
-                    int value = BISL_Stop_Preview(device_handler);
+                    BISL_Stop_Preview(device_handler);
                     preview = false;
                     isValue = true;
                     previewStarted = true;
@@ -1287,7 +1251,7 @@ namespace LanmeVio.Api
             {
                 try
                 {
-                    int value = BISL_Deinitialize_Device(device_handler);
+                    BISL_Deinitialize_Device(device_handler);
                     init = false;
                     preview = false;
                     previewStarted = false;
@@ -1309,20 +1273,20 @@ namespace LanmeVio.Api
 
         public List<int> getMaskBit(Bitmap bmp, int px, int py, int pr, int lx, int ly, int lr)
         {
-            circle pcir = new circle();
-            pcir.x0 = px;
-            pcir.y0 = py;
-            pcir.radius = pr;
+            circle pupil = new circle();
+            pupil.x0 = px;
+            pupil.y0 = py;
+            pupil.radius = pr;
 
-            circle lcir = new circle();
-            lcir.x0 = lx;
-            lcir.y0 = ly;
-            lcir.radius = lr;
+            circle limbus = new circle();
+            limbus.x0 = lx;
+            limbus.y0 = ly;
+            limbus.radius = lr;
 
         
 
             
-                return irisobj.getMaskbit(bmp, pcir, lcir);
+                return irisobj.getMaskbit(bmp, pupil, limbus);
             
 
         }
@@ -1465,23 +1429,23 @@ namespace LanmeVio.Api
             {
 
 
-                circle pcir = new circle();
-                pcir.x0 = px;
-                pcir.y0 = py;
-                pcir.radius = pr;
+                circle pupil = new circle();
+                pupil.x0 = px;
+                pupil.y0 = py;
+                pupil.radius = pr;
 
-                circle lcir = new circle();
-                lcir.x0 = ix;
-                lcir.y0 = iy;
-                lcir.radius = ir;
+                circle iris = new circle();
+                iris.x0 = ix;
+                iris.y0 = iy;
+                iris.radius = ir;
 
-                Bitmap bmpCop = ExtBitmap.Contrast(bmp, 15);
-                Bitmap eye = ExtBitmap.Eyelids(bmpCop);
-                Bitmap bmp2 =
-    ExtBitmap.getEyelids(eye, pcir, lcir, bmpCop);
+                Bitmap contrasted = ExtBitmap.Contrast(bmp, 15);
+                Bitmap eyelids = ExtBitmap.Eyelids(contrasted);
+                Bitmap masked =
+    ExtBitmap.getEyelids(eyelids, pupil, iris, contrasted);
 
-                if (bmp2 != null)
-                    return bmp2;
+                if (masked != null)
+                    return masked;
 
                 return null;
                 
@@ -1498,19 +1462,19 @@ namespace LanmeVio.Api
 
             try
             {
-                circle pcir = new circle();
-                pcir.x0 = px;
-                pcir.y0 = py;
-                pcir.radius = pr;
+                circle pupil = new circle();
+                pupil.x0 = px;
+                pupil.y0 = py;
+                pupil.radius = pr;
 
-                circle lcir = new circle();
-                lcir.x0 = ix;
-                lcir.y0 = iy;
-                lcir.radius = ir;
+                circle iris = new circle();
+                iris.x0 = ix;
+                iris.y0 = iy;
+                iris.radius = ir;
 
-                Bitmap bmp2 = ExtBitmap.getK3(pcir, lcir, bmp);
-                if (bmp2 != null)
-                    return bmp2;
+                Bitmap bitmap = ExtBitmap.getK3(pupil, iris, bmp);
+                if (bitmap != null)
+                    return bitmap;
 
                 return null;
             }
@@ -1530,35 +1494,30 @@ namespace LanmeVio.Api
         private static unsafe int[] BmpToArrayK7(Bitmap image) {
             int height = image.Height;
             int width = image.Width;
-            double area = 0.0;
             int i = 0;
-            double intensityAverage = 0.0;
-            int[] imgToArray = new int[image.Width * image.Height];
+            int[] pixels = new int[image.Width * image.Height];
 
             BitmapData bitmapData = image.LockBits(
                 new Rectangle(0, 0, image.Width, image.Height),
                 ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
-            int stride = bitmapData.Stride;
-            IntPtr scan0 = bitmapData.Scan0;
-            byte* pb = (byte*)(void*)scan0;
+            byte* pb = (byte*)bitmapData.Scan0;
             // Skips the row padding; for width 101 the stride is 304 and the offset is 304 - 303 =
             // 1.
-            int nOffset = stride - (width) * (3);
+            int nOffset = bitmapData.Stride - (width) * (3);
 
-            byte r, g, b;
+            byte grey;
             for (int yy = 0; yy < height; yy++) {
                 for (int xx = 0; xx < width; xx++) {
-                    b = *(pb);
+                    grey = *(pb);
 
-                    imgToArray[i] = RGB2Color(b, b, b);
-                    intensityAverage += b;
+                    pixels[i] = RGB2Color(grey, grey, grey);
                     i++;
                     pb += 3;
                 }
                 pb += nOffset;
             }
             image.UnlockBits(bitmapData);
-            return imgToArray;
+            return pixels;
         }
 
         private static int RGB2Color(int r, int g, int b)
@@ -1586,9 +1545,8 @@ namespace LanmeVio.Api
             int HH = System.Convert.ToInt32(now.ToString("HH"));
             int mm = System.Convert.ToInt32(now.ToString("mm"));
             int ss = System.Convert.ToInt32(now.ToString("ss"));
-            string ffff = now.ToString("fff");
 
-            // The year in hex is padded to 4 digits and the month to 2, so strcap is always an
+            // The year in hex is padded to 4 digits and the month to 2, so hexTime is always an
             // even-length hex string that StringToByteArray can parse.
             string strYYYY = "0" + yyyy.ToString("X");
             string strMM = "0" + MM.ToString("X");
@@ -1614,20 +1572,20 @@ namespace LanmeVio.Api
             }
             // The trailing "ffff" is the literal text, not the milliseconds in ffff, so the last
             // two bytes are always 0xFF.
-            string strcap = strYYYY + strMM + strDD + strHH + strmm + strss + "ffff";
-            byte[] dateByte = StringToByteArray(strcap);
+            string hexTime = strYYYY + strMM + strDD + strHH + strmm + strss + "ffff";
+            byte[] dateByte = StringToByteArray(hexTime);
 
             int imgsize = data.Length;
             // Total length counts the image bytes plus a fixed 68-byte overhead; adding a header
             // field means changing 64 as well.
-            int chckdSize = (imgsize) + 64 + 4;
+            int totalSize = (imgsize) + 64 + 4;
             MemoryStream outData = new MemoryStream();
             DataOutputStream stream = new DataOutputStream(new BinaryWriter(outData));
 
             stream.WriteBytes("IIR\0");
             stream.WriteBytes("020\0");
 
-            stream.WriteInt(chckdSize);
+            stream.WriteInt(totalSize);
 
             stream.WriteShort((short)1);
 
@@ -1637,7 +1595,7 @@ namespace LanmeVio.Api
 
             // The length of this representation leaves out the 16-byte general header written
             // above.
-            int len = chckdSize - 16;
+            int len = totalSize - 16;
             stream.WriteInt(len);
             //DateOnly 
             stream.Write(dateByte, 0, dateByte.Length);
@@ -1697,10 +1655,10 @@ namespace LanmeVio.Api
             stream.Write(data, 0, data.Length);
 
             stream.Flush();
-            byte[] buffKer = outData.ToArray();
+            byte[] record = outData.ToArray();
 
 
-            return buffKer;
+            return record;
 
 
 
@@ -1726,14 +1684,14 @@ namespace LanmeVio.Api
         #endregion
         /// <summary>
         /// Keeps only the blue byte of each 24bpp pixel, one byte per pixel with row padding
-        /// dropped; r and g are read but not used.
+        /// dropped.
         /// </summary>
         private unsafe Byte[] BitmapToByteArray(Bitmap image)
         {
 
             int height = image.Height;
             int width = image.Width;
-            Byte[] imgToArray = new Byte[width * height];
+            Byte[] pixels = new Byte[width * height];
 
             /*
             Works on 24-bit bitmaps, other formats need different pointer arithmetic
@@ -1742,29 +1700,21 @@ namespace LanmeVio.Api
                 new Rectangle(0, 0, image.Width, image.Height),
                 ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
             int bytCounter = 0;
-            int stride = bitmapData.Stride;
-            IntPtr scan0 = bitmapData.Scan0;
-            byte* pb = (byte*)(void*)scan0;
-            int nOffset = stride - (width) * (3);
+            byte* pb = (byte*)bitmapData.Scan0;
+            int nOffset = bitmapData.Stride - (width) * (3);
 
-            byte r, g, b;
             for (int yy = 0; yy < height; yy++)
             {
                 for (int xx = 0; xx < width; xx++)
                 {
-                    b = *(pb);
-                    g = pb[1];
-                    r = pb[2];
-
-
-                    imgToArray[bytCounter] = (*pb);
+                    pixels[bytCounter] = (*pb);
                     bytCounter++;
                     pb += 3;
                 }
                 pb += nOffset;
             }
             image.UnlockBits(bitmapData);
-            return imgToArray;
+            return pixels;
 
 
         }
@@ -1776,7 +1726,7 @@ namespace LanmeVio.Api
         /// </summary>
         public void Set_IR_LED(int ONFF, int FREQ, int CYCLE)
         {
-          int value =  BISL_Set_IRLED (device_handler, ONFF, FREQ,CYCLE);
+          BISL_Set_IRLED (device_handler, ONFF, FREQ,CYCLE);
         }
 
 
