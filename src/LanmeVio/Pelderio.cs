@@ -17,7 +17,7 @@ namespace LanmeVio
 {
     public class Pelderio :IDisposable
     {
-        #region ---Libary DLLs----
+        #region ---Library DLLs----
         
         [DllImport("libPelderioApiDll.dll", EntryPoint = "ImageToJ2k")]
         private static extern int ImageToJ2k(IntPtr c, string str, string str1, string cmp, int width, int height, int depth);
